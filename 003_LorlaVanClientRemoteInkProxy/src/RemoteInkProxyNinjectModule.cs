@@ -1,0 +1,29 @@
+using Microsoft.Lync.Model;
+using Ninject;
+using Ninject.Extensions.Wcf;
+using Ninject.Modules;
+using Ninject.Syntax;
+using System;
+using System.ServiceModel;
+using System.Threading;
+
+namespace LorlaVan.Client.RemoteInkProxy
+{
+    public class RemoteInkProxyNinjectModule : NinjectModule
+    {
+        public override void Load()
+        {
+            Bind<IResolutionRoot>().ToConstant(Kernel);
+
+            Bind<ServiceHost>().To<NinjectServiceHost>();
+            // A single Lync client and wrapper are shared by every session the host creates.
+            Bind<ISyncLyncClient>().To<SyncLyncClient>().InSingletonScope();
+            Bind<LyncClient>().ToProvider(new LyncClientProvider()).InSingletonScope();
+            Bind<IOperationContext>().To<CurrentOperationContext>().InSingletonScope();
+            Bind<ManualResetEvent>().ToConstant(RemoteInkProxyHelpers.DisposalEvent).InSingletonScope();
+            Bind<ConversationMonitor>().ToSelf().InSingletonScope();
+            // No scope given, so each resolution creates a new object.
+            Bind<Object>().ToMethod(context => new Object()).Named("oplock");
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace LorlaVan.Client.RemoteInkProxy
+{
+}
