@@ -26,7 +26,7 @@ namespace LorlaVan.Client.RemoteInkProxy
         {
             get
             {
-                return GetMessageSeverity("LogLevel", MessageSeverity.Information);
+                return GetMessageSeverity("LogLevel", MessageSeverity.Informational);
             }
         }
 
@@ -199,7 +199,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                 }
                 catch (ConfigurationErrorsException e)
                 {
-                    Logger.Instance.Log(String.Format("Failed to read config from {0}", configFilePath), e, MessageSeverity.Information);
+                    Logger.Instance.Log(String.Format("Failed to read config from {0}", configFilePath), e, MessageSeverity.Informational);
                 }
 
                 return localConfig;
@@ -296,7 +296,7 @@ namespace LorlaVan.Client.RemoteInkProxy
             set
             {
                 useTempConfigFilePath = value;
-                Logger.Instance.Log(String.Format("Switching Config to be stored at {0}", ConfigFilePath), MessageSeverity.Information);
+                Logger.Instance.Log(String.Format("Switching Config to be stored at {0}", ConfigFilePath), MessageSeverity.Informational);
             }
         }
 
@@ -313,7 +313,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                 return;
             }
 
-            Logger.Instance.Log("Resetting user-level configuration", MessageSeverity.Verbose);
+            Logger.Instance.Log("Resetting user-level configuration", MessageSeverity.Debug);
             // Keys are copied to an array first because removing entries while enumerating the
             // collection would invalidate the enumerator.
             string[] allKeysArray = localConfig.AppSettings.Settings.AllKeys;

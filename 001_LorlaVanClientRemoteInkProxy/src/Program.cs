@@ -10,7 +10,7 @@ namespace LorlaVan.Client.RemoteInkProxy
         {
             // The logger starts at Verbose so it can be used while reading the configured
             // threshold, which itself may log parse warnings.
-            Logger.Instance.Init(MessageSeverity.Verbose, new ElvoRa(Config.LogSource));
+            Logger.Instance.Init(MessageSeverity.Debug, new ElvoRa(Config.LogSource));
             Logger.Instance.SetThreshold(Config.LogLevel);
 
             Logger.Instance.Log("Proxy service Started");
@@ -38,7 +38,7 @@ namespace LorlaVan.Client.RemoteInkProxy
 
         private static void Application_Exit(Object sender, EventArgs e)
         {
-            Logger.Instance.Log("Remote Ink Proxy Service Exiting", MessageSeverity.Information);
+            Logger.Instance.Log("Remote Ink Proxy Service Exiting", MessageSeverity.Informational);
             try
             {
                 RemoteInkProxyHelpers.DisposalEvent.Set();

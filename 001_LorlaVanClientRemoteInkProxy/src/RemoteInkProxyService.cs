@@ -32,7 +32,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                     NinjectWcfConfiguration.Create<ShutdownService, NinjectServiceSelfHostFactory>());
                 hostBootstrapper.Start();
 
-                Logger.Instance.Log("Remote Ink proxy service started", MessageSeverity.Information);
+                Logger.Instance.Log("Remote Ink proxy service started", MessageSeverity.Informational);
             }
             catch (Exception e)
             {

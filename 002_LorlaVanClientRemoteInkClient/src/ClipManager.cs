@@ -77,7 +77,7 @@ namespace LorlaVan.Client.RemoteInkClient
             }
 
             Logger.Instance.Log("Rebuilding geometry list with " + hostRegions.RegionList.Count + " regions",
-                                MessageSeverity.Verbose);
+                                MessageSeverity.Debug);
             foreach (var region in hostRegions.RegionList)
             {
                 AddRegion(region);

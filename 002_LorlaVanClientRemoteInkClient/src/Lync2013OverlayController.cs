@@ -226,7 +226,7 @@ namespace LorlaVan.Client.RemoteInkClient
 
                 if (previousRectangle != result)
                 {
-                    Logger.Instance.Log(string.Format("CalculateOverlayRectangle: {0}", result), MessageSeverity.Notice);
+                    Logger.Instance.Log(string.Format("CalculateOverlayRectangle: {0}", result), MessageSeverity.Informational);
                     previousRectangle = result;
                 }
 

@@ -40,7 +40,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 if ((int)capabilities == -1 ||
                     capabilities == 0)
                 {
-                    Logger.Instance.Log("Lync invalid state, cannot initialize the conversation manager", MessageSeverity.Verbose);                    
+                    Logger.Instance.Log("Lync invalid state, cannot initialize the conversation manager", MessageSeverity.Debug);                    
                     return false;
                 }
                 
@@ -160,7 +160,7 @@ namespace LorlaVan.Client.RemoteInkClient
             }
             else
             {
-                Logger.Instance.Log("Unable to initialize conversation", MessageSeverity.Verbose);
+                Logger.Instance.Log("Unable to initialize conversation", MessageSeverity.Debug);
             }
         }
 

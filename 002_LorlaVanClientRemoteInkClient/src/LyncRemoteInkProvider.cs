@@ -32,14 +32,14 @@ namespace LorlaVan.Client.RemoteInkClient
                         // 5-second joins.
                         while (!lyncConversationManager.TryInitialize() && !shuttingDown)
                         {
-                            Logger.Instance.Log("Unable to initialize LyncConversationManager.  Sleeping for " + retrySleepStep + " seconds.", MessageSeverity.Notice);
+                            Logger.Instance.Log("Unable to initialize LyncConversationManager.  Sleeping for " + retrySleepStep + " seconds.", MessageSeverity.Informational);
                             Thread.Sleep(retrySleepStep * 1000);
                             retrySleepStep *= 2;
                             if (retrySleepStep > 30)
                             {
                                 retrySleepStep = 30;
                             }
-                            Logger.Instance.Log("Retrying to initialize LyncConversationManager.", MessageSeverity.Notice);
+                            Logger.Instance.Log("Retrying to initialize LyncConversationManager.", MessageSeverity.Informational);
                         }
 
                         try
@@ -52,7 +52,7 @@ namespace LorlaVan.Client.RemoteInkClient
                                 if ((LyncClient.GetClient(false).Capabilities == LyncClientCapabilityTypes.Invalid) ||
                                     (LyncClient.GetClient(false).Capabilities == LyncClientCapabilityTypes.None))
                                 {
-                                    Logger.Instance.Log("Invalid Lync state.  Resetting.", MessageSeverity.Notice);
+                                    Logger.Instance.Log("Invalid Lync state.  Resetting.", MessageSeverity.Informational);
                                     break;
                                 }
                             }
@@ -70,7 +70,7 @@ namespace LorlaVan.Client.RemoteInkClient
                         }
                         catch (LyncClientException e)
                         {
-                            Logger.Instance.Log("Client exception.  Resetting.", e, MessageSeverity.Notice);
+                            Logger.Instance.Log("Client exception.  Resetting.", e, MessageSeverity.Informational);
                         }
                     }
                 }
@@ -78,7 +78,7 @@ namespace LorlaVan.Client.RemoteInkClient
 
             void StateChanged(object sender, ClientStateChangedEventArgs e)
             {
-                Logger.Instance.Log("StateChanged: " + e.NewState, MessageSeverity.Notice);
+                Logger.Instance.Log("StateChanged: " + e.NewState, MessageSeverity.Informational);
 
                 // Signing out wakes the loop, so the manager is rebuilt against the client's next
                 // state.

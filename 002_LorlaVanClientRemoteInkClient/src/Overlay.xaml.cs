@@ -129,7 +129,7 @@ namespace LorlaVan.Client.RemoteInkClient
             {
                 if (!hostInkEnabled)
                 {
-                    Logger.Instance.Log("Inking explicitly disabled", MessageSeverity.DEBUG);
+                    Logger.Instance.Log("Inking explicitly disabled", MessageSeverity.Debug);
                     return false;
                 }
 
@@ -137,7 +137,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 // the stroke width in OnPenMove and the host transform cannot be computed.
                 if (hostSharingBounds.IsEmpty)
                 {
-                    Logger.Instance.Log("Inking disabled because host has not supplied sharing bounds", MessageSeverity.DEBUG);
+                    Logger.Instance.Log("Inking disabled because host has not supplied sharing bounds", MessageSeverity.Debug);
                     return false;
                 }
 
@@ -285,7 +285,7 @@ namespace LorlaVan.Client.RemoteInkClient
 
             if (acknowledgement.AckCode != AnnotationAcknowledgement.Acknowledgement_Code.ACK)
             {
-                Logger.Instance.Log("Annotation was sent and received but not injected! Code : " + acknowledgement.AckCode.ToString(), MessageSeverity.WARNING);
+                Logger.Instance.Log("Annotation was sent and received but not injected! Code : " + acknowledgement.AckCode.ToString(), MessageSeverity.Warning);
             }
         }
 
@@ -295,7 +295,7 @@ namespace LorlaVan.Client.RemoteInkClient
         /// <param name="conferenceState">State of the conference.</param>
         private void HandleConferenceState(ConferenceState conferenceState)
         {
-            Logger.Instance.Log("Received ConferenceState; RemoteInkEnabled is " + conferenceState.RemoteInkEnabled, MessageSeverity.DEBUG);
+            Logger.Instance.Log("Received ConferenceState; RemoteInkEnabled is " + conferenceState.RemoteInkEnabled, MessageSeverity.Debug);
 
             // Store this here in case HostProperties indicate a later failure.
             hostInkEnabled = conferenceState.RemoteInkEnabled;
@@ -319,7 +319,7 @@ namespace LorlaVan.Client.RemoteInkClient
             {
                 if (!HandleStringMessage(hostProperties[key]))
                 {
-                    Logger.Instance.Log("Unable to deserialize host property: " + key, MessageSeverity.ERROR);
+                    Logger.Instance.Log("Unable to deserialize host property: " + key, MessageSeverity.Error);
                 }
             }
         }
@@ -346,7 +346,7 @@ namespace LorlaVan.Client.RemoteInkClient
         private void HandleScreenBounds(ScreenBounds screenBounds)
         {
             hostSharingBounds = screenBounds.Bounds;
-            Logger.Instance.Log("Received ScreenBounds " + hostSharingBounds, MessageSeverity.DEBUG);
+            Logger.Instance.Log("Received ScreenBounds " + hostSharingBounds, MessageSeverity.Debug);
         }
 
         private void HandleStateChange(StateChange stateChange)
@@ -354,7 +354,7 @@ namespace LorlaVan.Client.RemoteInkClient
             string message = stateChange.PropertyValue;
             if (!HandleStringMessage(message))
             {
-                Logger.Instance.Log("Unable to deserialize host property: " + stateChange.PropertyName, MessageSeverity.ERROR);
+                Logger.Instance.Log("Unable to deserialize host property: " + stateChange.PropertyName, MessageSeverity.Error);
             }
         }
 
@@ -364,7 +364,7 @@ namespace LorlaVan.Client.RemoteInkClient
             // them.
             if (hostRegions.RegionList == null) return;
 
-            Logger.Instance.Log("Received HostRegions with " + hostRegions.RegionList.Count + " regions", MessageSeverity.DEBUG);
+            Logger.Instance.Log("Received HostRegions with " + hostRegions.RegionList.Count + " regions", MessageSeverity.Debug);
 
             clipManager.SetRegions(hostRegions);
         }
@@ -413,7 +413,7 @@ namespace LorlaVan.Client.RemoteInkClient
 
             if (WindowUtils.RemoveFromAltTabList(this.windowHandle) == IntPtr.Zero)
             {
-                Logger.Instance.Log("Unable to remove overlay window from alt-tab list", MessageSeverity.DEBUG);
+                Logger.Instance.Log("Unable to remove overlay window from alt-tab list", MessageSeverity.Debug);
             }
 
             if (OverlayController != null)
@@ -564,7 +564,7 @@ namespace LorlaVan.Client.RemoteInkClient
             // rather than starting a new one.
             if (currentInk != null)
             {
-                Logger.Instance.Log("Ignoring second pen down event.", MessageSeverity.DEBUG);
+                Logger.Instance.Log("Ignoring second pen down event.", MessageSeverity.Debug);
                 return;
             }
 
@@ -612,13 +612,13 @@ namespace LorlaVan.Client.RemoteInkClient
                 // tested in host coordinates.
                 System.Windows.Point hostPoint = currentInk.targetWindowToHostTransform.Value.Transform(thisPoint);
 
-                Logger.Instance.Log("OnPenDown: " + thisPoint + " tranformed to host: " + hostPoint.ToString(CultureInfo.InvariantCulture), MessageSeverity.DEBUG);
+                Logger.Instance.Log("OnPenDown: " + thisPoint + " tranformed to host: " + hostPoint.ToString(CultureInfo.InvariantCulture), MessageSeverity.Debug);
 
                 // Check to see if annotation is inside a valid segment (partial window).
                 Geometry geometry = clipManager.FindGeometryWithPoint(hostPoint);
                 if (geometry == null)
                 {
-                    Logger.Instance.Log("Ignoring point outside injectable region.", MessageSeverity.DEBUG);
+                    Logger.Instance.Log("Ignoring point outside injectable region.", MessageSeverity.Debug);
                     currentInk = null;
                     return;
                 }
@@ -699,7 +699,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 // until an acknowledgement or the stale sweep removes it.
                 if (!hostInkEnabled)
                 {
-                    Logger.Instance.Log("Overlay: skipping second annotation on pen-down due to server failure", MessageSeverity.DEBUG);
+                    Logger.Instance.Log("Overlay: skipping second annotation on pen-down due to server failure", MessageSeverity.Debug);
                     RemoveCanvas(currentInk.canvas); 
                     currentInk = null;
                     return;
@@ -832,7 +832,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 }
                 catch (Exception ex)
                 {
-                    Logger.Instance.Log("Unexpected exception in Overlay_MouseDown", ex, MessageSeverity.ERROR);
+                    Logger.Instance.Log("Unexpected exception in Overlay_MouseDown", ex, MessageSeverity.Error);
                 }
             }
         }
@@ -849,7 +849,7 @@ namespace LorlaVan.Client.RemoteInkClient
             }
             catch (Exception ex)
             {
-                Logger.Instance.Log("Unexpected exception in Overlay_MouseLeftButtonUp", ex, MessageSeverity.ERROR);
+                Logger.Instance.Log("Unexpected exception in Overlay_MouseLeftButtonUp", ex, MessageSeverity.Error);
             }
         }
 
@@ -866,7 +866,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 {
                     if (!this.CaptureMouse())
                     {
-                        Logger.Instance.Log("Unable to capture mouse!", MessageSeverity.DEBUG);
+                        Logger.Instance.Log("Unable to capture mouse!", MessageSeverity.Debug);
                     }
 
                     // For purposes of both real and augmented annotations,
@@ -879,7 +879,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 }
                 catch (Exception ex)
                 {
-                    Logger.Instance.Log("Unexpected exception in Overlay_MouseLeftButtonDown", ex, MessageSeverity.ERROR);
+                    Logger.Instance.Log("Unexpected exception in Overlay_MouseLeftButtonDown", ex, MessageSeverity.Error);
                 }
             }
         }
@@ -981,7 +981,7 @@ namespace LorlaVan.Client.RemoteInkClient
             // and OnPenDown abandons the stroke.
             if (!ink.targetWindowToHostTransform.HasValue || !ink.targetWindowToOverlayTransform.HasValue)
             {
-                Logger.Instance.Log("Unable to transform coordinates.", MessageSeverity.DEBUG);
+                Logger.Instance.Log("Unable to transform coordinates.", MessageSeverity.Debug);
                 return;
             }
 
@@ -989,7 +989,7 @@ namespace LorlaVan.Client.RemoteInkClient
             // would make Invert throw, so the stroke is refused here instead.
             if (!ink.targetWindowToHostTransform.Value.HasInverse)
             {
-                Logger.Instance.Log("targetWindowToHostTransform does not have an inverse!", MessageSeverity.DEBUG);
+                Logger.Instance.Log("targetWindowToHostTransform does not have an inverse!", MessageSeverity.Debug);
                 return;
             }
 
@@ -1039,7 +1039,7 @@ namespace LorlaVan.Client.RemoteInkClient
 
                 if (removals.Count > 0)
                 {
-                    Logger.Instance.Log("Removing " + removals.Count + " stale canvas(es).", MessageSeverity.ERROR);
+                    Logger.Instance.Log("Removing " + removals.Count + " stale canvas(es).", MessageSeverity.Error);
                 }
 
                 foreach (Guid guid in removals)

@@ -160,7 +160,7 @@ namespace LorlaVan.Client.RemoteInkClient
 
                 if (!sbsdkEvents.DetachWindow())
                 {
-                    Logger.Instance.Log("Failed to detach window from SBSDK, possibly a memory leak", MessageSeverity.Info);
+                    Logger.Instance.Log("Failed to detach window from SBSDK, possibly a memory leak", MessageSeverity.Informational);
                 }
                 else
                 {

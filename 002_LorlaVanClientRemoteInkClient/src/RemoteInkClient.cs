@@ -660,7 +660,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 }
                 if (result != null)
                 {
-                    Logger.Instance.Log(string.Format("Discovered service {0} in Cache", result.Uri.ToString()), MessageSeverity.Info);
+                    Logger.Instance.Log(string.Format("Discovered service {0} in Cache", result.Uri.ToString()), MessageSeverity.Informational);
                 }
             }
             return result;

@@ -217,12 +217,12 @@ namespace LorlaVan.Client.RemoteInkClient
                 }
                 else
                 {
-                    Logger.Instance.Log("Flyout instance is missing FlyoutContent element", MessageSeverity.Verbose);
+                    Logger.Instance.Log("Flyout instance is missing FlyoutContent element", MessageSeverity.Debug);
                 }
             }
             else
             {
-                Logger.Instance.Log("Flyout instance is missing FlyoutChrome element", MessageSeverity.Verbose);
+                Logger.Instance.Log("Flyout instance is missing FlyoutChrome element", MessageSeverity.Debug);
             }
         }
     }

@@ -131,7 +131,7 @@ namespace LorlaVan.Client.RemoteInkClient
             this.toolBar.OnPenTool += this.OnStartPenTool;
             this.toolBar.OnHighlighterTool += this.OnStartHighlighterTool;
             this.toolBar.OnEraserTool += this.OnStartEraserTool;
-            Logger.Instance.Log("Thin client overlay loaded", MessageSeverity.Info);
+            Logger.Instance.Log("Thin client overlay loaded", MessageSeverity.Informational);
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace LorlaVan.Client.RemoteInkClient
         /// </summary>
         public override void Detach()
         {
-            Logger.Instance.Log("Detaching thin client overlay", MessageSeverity.Info);
+            Logger.Instance.Log("Detaching thin client overlay", MessageSeverity.Informational);
             // Base cleanup runs first; after that the toolbar is unhooked and closed, and the
             // field is set to null so later calls skip it.
             base.Detach();
@@ -230,7 +230,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 //conditionally show the toolbar if it's target overlay is shown (but the toolbar isn't)
                 if (!this.toolBar.IsVisible)
                 {
-                    Logger.Instance.Log("Showing thin client toolbar", MessageSeverity.Info);
+                    Logger.Instance.Log("Showing thin client toolbar", MessageSeverity.Informational);
                     // Making the overlay the owner keeps the toolbar above it and ties the
                     // toolbar's lifetime to the overlay.
                     this.toolBar.Owner = this;
@@ -334,7 +334,7 @@ namespace LorlaVan.Client.RemoteInkClient
         /// </summary>
         public void OnStartSelectTool()
         {
-            Logger.Instance.Log("Starting select tool", MessageSeverity.Info);
+            Logger.Instance.Log("Starting select tool", MessageSeverity.Informational);
             // Select mode sets the overlay not to respond to the mouse so that input reaches the
             // underlying window, and clears the tool so no ink is drawn.
             MouseAware = false;
@@ -349,7 +349,7 @@ namespace LorlaVan.Client.RemoteInkClient
         /// </summary>
         public void OnStartPenTool(Color? color, int width)
         {
-            Logger.Instance.Log("Starting pen tool", MessageSeverity.Info);
+            Logger.Instance.Log("Starting pen tool", MessageSeverity.Informational);
             MouseAware = true;
             this.currentTool = this.penTool;
             penTool.StrokeColor = color;
@@ -366,7 +366,7 @@ namespace LorlaVan.Client.RemoteInkClient
         /// </summary>
         public void OnStartHighlighterTool(Color? color, int width)
         {
-            Logger.Instance.Log("Starting highlight tool", MessageSeverity.Info);
+            Logger.Instance.Log("Starting highlight tool", MessageSeverity.Informational);
             MouseAware = true;
             this.currentTool = this.highlighterTool;
             highlighterTool.StrokeColor = color;
@@ -382,7 +382,7 @@ namespace LorlaVan.Client.RemoteInkClient
         /// </summary>
         public void OnStartEraserTool(int width)
         {
-            Logger.Instance.Log("Starting erase tool", MessageSeverity.Info);
+            Logger.Instance.Log("Starting erase tool", MessageSeverity.Informational);
             MouseAware = true;
             this.currentTool = this.eraserTool;
             this.eraserTool.StrokeWidth = width;

@@ -86,7 +86,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                     {
                         transitionalState = initializing;
                         _lyncClient.Initialize();
-                        Logger.Instance.Log("Lync side-by-side client initialized", MessageSeverity.Info);
+                        Logger.Instance.Log("Lync side-by-side client initialized", MessageSeverity.Informational);
                     }
 
                     transitionalState = signingIn;
@@ -97,7 +97,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                         if (_lyncClient.ClientState == ClientState.SignedOut)
                         {
                             _lyncClient.SignIn(userUri);
-                            Logger.Instance.Log(string.Format("Lync side-by-side client signed in as user: {0}", userUri), MessageSeverity.Info);
+                            Logger.Instance.Log(string.Format("Lync side-by-side client signed in as user: {0}", userUri), MessageSeverity.Informational);
                         }
                         else if (_lyncClient.ClientState == ClientState.SignedIn)
                         {
@@ -189,7 +189,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                 _inkConference.MessageReceived += Handle_InkConferenceResponseReceived;
                 _lyncClient.JoinConference(subscribeResponse.InkConferenceURI, ref _inkConference);
                 Logger.Instance.Log(String.Format("Successfully joined ink conference: {0}", subscribeResponse.InkConferenceURI),
-                    MessageSeverity.Info);
+                    MessageSeverity.Informational);
             }
             catch (ClientNotFoundException ex)
             {
@@ -215,7 +215,7 @@ namespace LorlaVan.Client.RemoteInkProxy
 
         public void Unsubscribe()
         {
-            Logger.Instance.Log(String.Format("Unsubscribing from ink conference for: {0}", _conferenceId), MessageSeverity.Info);
+            Logger.Instance.Log(String.Format("Unsubscribing from ink conference for: {0}", _conferenceId), MessageSeverity.Informational);
             // Flushed before teardown, so this entry is kept even if the dispose below fails.
             Logger.Instance.FlushLog();
 
@@ -422,7 +422,7 @@ namespace LorlaVan.Client.RemoteInkProxy
             catch (ObjectDisposedException ex)
             {
                 Logger.Instance.Log("Callback instance has already been disposed", ex,
-                    MessageSeverity.Notification);
+                    MessageSeverity.Informational);
             }
         }
 

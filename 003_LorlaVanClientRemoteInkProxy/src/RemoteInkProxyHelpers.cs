@@ -60,7 +60,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                                 // Success is optional, log if it fails.
                                 Logger.Instance.Log(string.Format(
                                     "Side-by-side Lync process with PID {0} failed to terminate within 3 seconds.", processId), 
-                                    MessageSeverity.Info);
+                                    MessageSeverity.Informational);
                             }
                         }
                     }
@@ -69,7 +69,7 @@ namespace LorlaVan.Client.RemoteInkProxy
             catch (Exception ex)
             {
                 // This SBS cleanup is purely on the best effort basis.
-                Logger.Instance.Log("Exception thrown in ShutdownSideBySideLync", ex, MessageSeverity.Info);
+                Logger.Instance.Log("Exception thrown in ShutdownSideBySideLync", ex, MessageSeverity.Informational);
             }
         }
 

@@ -676,7 +676,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                     if (data.Participant.Modalities == null)
                     {
                         Logger.Instance.Log(string.Format("Participant {0} is added to conversation {1} without any modailities",
-                            data.Participant.Contact.Uri, _conversation.Properties[ConversationProperty.Id]), MessageSeverity.Info);
+                            data.Participant.Contact.Uri, _conversation.Properties[ConversationProperty.Id]), MessageSeverity.Informational);
                     }
                     else
                     {

@@ -14,7 +14,7 @@ namespace LorlaVan.Client.RemoteInkClientApp
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            Logger.Instance.Init(MessageSeverity.Verbose, new ElvoRa(Config.LogSource));
+            Logger.Instance.Init(MessageSeverity.Debug, new ElvoRa(Config.LogSource));
             Logger.Instance.SetThreshold(Config.LogLevel);
             Logger.Instance.Log("Client Started");
             // ProcessExit also calls Application_Exit, so disposal may run twice; DisposeLCM nulls
@@ -40,7 +40,7 @@ namespace LorlaVan.Client.RemoteInkClientApp
             }
             catch (System.Exception ex)
             {
-                Logger.Instance.Log("Exception while starting proxy service", ex, MessageSeverity.Critical);
+                Logger.Instance.Log("Exception while starting proxy service", ex, MessageSeverity.Error);
             }
 
             InitLRIP();
@@ -62,7 +62,7 @@ namespace LorlaVan.Client.RemoteInkClientApp
                 // nothing is left holding it.
                 if (!LRIP.TryInitialize())
                 {
-                    Logger.Instance.Log("Can't initialize LyncRemoteInkProvider!", MessageSeverity.Critical);
+                    Logger.Instance.Log("Can't initialize LyncRemoteInkProvider!", MessageSeverity.Error);
                     DisposeLCM();
                     this.Shutdown();
                     return;

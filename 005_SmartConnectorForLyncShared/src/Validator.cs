@@ -53,7 +53,7 @@ namespace Smart.ConnectorForLync.Shared
                     while (reader.Read()) ;
                 }
 
-                Logger.Instance.Log("Input XML validated successfully against the xsd. XML recieved: " + xmlToValidate, MessageSeverity.Verbose);
+                Logger.Instance.Log("Input XML validated successfully against the xsd. XML recieved: " + xmlToValidate, MessageSeverity.Debug);
                 return true;
             }
             catch (Exception ex)
