@@ -1,0 +1,12 @@
+using System.Runtime.Serialization;
+
+namespace LorlaVan.Shared.ClientMessaging
+{
+    /// <summary>
+    /// Ends a stroke.
+    /// </summary>
+    [DataContract]
+    public class AnnotationFooter : AnnotationMessage
+    {
+    }
+}
