@@ -81,11 +81,10 @@ namespace LorlaVan.Shared.Messaging
                     }
                 }
             }
-            catch (XmlException)
+            catch (Exception)
             {
-            }
-            catch (SerializationException)
-            {
+                // Bad text fails as XmlException or SerializationException, or (under Mono's
+                // reflection-based reader) wrapped in a TargetInvocationException; all mean no message.
             }
 
             message = null;
