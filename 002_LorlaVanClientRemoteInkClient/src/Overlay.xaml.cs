@@ -666,21 +666,21 @@ namespace LorlaVan.Client.RemoteInkClient
                 }
 
                 // Handle marker color.
-                LorlaVan.Shared.ClientMessaging.AnnotationType annotationType = LorlaVan.Shared.ClientMessaging.AnnotationType.MARKER;
+                LorlaVan.Shared.ClientMessaging.AnnotationType annotationType = LorlaVan.Shared.ClientMessaging.AnnotationType.Eraser;
                 Color lineColor = currentInk.lineBrush.Color;
                 if (tool.StrokeColor.HasValue)
                 {
                     if (drawHighlighter)
                     {
                         // It is a highlighter; use that.
-                        annotationType = LorlaVan.Shared.ClientMessaging.AnnotationType.HIGHLIGHT;
+                        annotationType = LorlaVan.Shared.ClientMessaging.AnnotationType.Highlighter;
                         // For a highlighter, the host receives the tool's original color including
                         // its alpha, not the opaque local brush.
                         lineColor = tool.StrokeColor.Value;
                     }
                     else
                     {
-                        annotationType = LorlaVan.Shared.ClientMessaging.AnnotationType.SOLID;
+                        annotationType = LorlaVan.Shared.ClientMessaging.AnnotationType.Pen;
                     }
                 }
 
