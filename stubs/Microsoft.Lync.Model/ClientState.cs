@@ -1,0 +1,13 @@
+// Stand-in for the chat client SDK (Microsoft.Lync.Model): client states.
+namespace Microsoft.Lync.Model
+{
+    public enum ClientState
+    {
+        Invalid,
+        Uninitialized,
+        SignedOut,
+        SigningIn,
+        SignedIn,
+        SigningOut
+    }
+}
