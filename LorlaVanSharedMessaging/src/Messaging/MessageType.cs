@@ -10,6 +10,9 @@ namespace LorlaVan.Shared.Messaging
         ConferenceState = 2,
         ConferenceStateRequest = 3,
         HostProperty = 4,
-        InkConferenceProperty = 5
+        InkConferenceProperty = 5,
+        // Added for the client's own traffic, which no other member names: a viewer's annotation
+        // parts and the host's acknowledgement of them.
+        Annotation = 6
     }
 }
