@@ -1,7 +1,6 @@
 using System.Windows;
 using System;
 using LorlaVan.Client.InteropSBSDK;
-using LorlaVan.Client.InteropWin32;
 using System.Windows.Input;
 using Mouse = System.Windows.Input.Mouse;
 
@@ -126,7 +125,7 @@ namespace LorlaVan.Client.RemoteInkClient
         public void ChangePen(DrawingTool newTool)
         {
             // Only pen tools are matched; other tool types leave the selection as it is.
-            if (newTool.Type == DrawingToolType.InkPen)
+            if (newTool.Type == DrawingToolType.PEN)
             {
 
                 if (newTool.StrokeColor == this.redPenBttn.CurrentColor)

@@ -2,10 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using LorlaVan.Client.InteropSBSDK;
-using LorlaVan.Client.Properties;
 using LorlaVan.Shared.Logging;
 using System.Windows.Controls;
-using LorlaVan.Client.InteropWin32;
 using System.Windows.Interop;
 using System.Linq;
 
@@ -123,16 +121,16 @@ namespace LorlaVan.Client.RemoteInkClient
             // passed to the toolbar.
             switch (newTool.Type)
             {
-                case DrawingToolType.Selector:
+                case DrawingToolType.SELECTION:
                     OnStartSelectTool();
                     break;
-                case DrawingToolType.InkPen:
+                case DrawingToolType.PEN:
                     OnStartPenTool(newTool.StrokeColor, newTool.StrokeWidth);
                     break;
-                case DrawingToolType.Eraser:
+                case DrawingToolType.ERASER:
                     OnStartEraserTool(newTool.StrokeWidth);
                     break;
-                case DrawingToolType.Highlighter:
+                case DrawingToolType.HIGHLIGHTER:
                     OnStartHighlighterTool(newTool.StrokeColor, newTool.StrokeWidth);
                     break;
             }

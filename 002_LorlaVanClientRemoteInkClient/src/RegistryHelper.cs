@@ -13,7 +13,7 @@ namespace LorlaVan.Client.RemoteInkClient
         /// <summary>
         /// Returns SRS only when the LyncRoom key exists in either registry view and its
         /// MajorVersion converts to a nonzero number. A missing key, zero or an absent value
-        /// (Convert turns null into 0) gives Personal. So does any exception, such as a non-numeric
+        /// (Convert turns null into 0) gives Standalone. So does any exception, such as a non-numeric
         /// value.
         /// </summary>
         public static ClientType GetClientType()
@@ -36,7 +36,7 @@ namespace LorlaVan.Client.RemoteInkClient
                     lyncRoomKey = localMachine.OpenSubKey(SRS_LyncRoomKey);
                     if (lyncRoomKey == null)
                     {
-                        return ClientType.Personal;
+                        return ClientType.Standalone;
                     }
                 }
                 if (Convert.ToUInt32(lyncRoomKey.GetValue(SRS_MajorVersionValue)) != 0)
@@ -64,7 +64,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 }
             }
 
-            return ClientType.Personal;
+            return ClientType.Standalone;
         }
     }
 }

@@ -22,14 +22,8 @@ using System.Windows.Threading;
 using Microsoft.Lync.Model;
 using Microsoft.Win32;
 using Smart.ConnectorForLync.Shared;
-using Smart.ConnectorForLync.Shared.Localization;
-using LorlaVan.Client.ClientMessaging;
 using LorlaVan.Client.InteropSBSDK;
-using LorlaVan.Client.Messages;
 using LorlaVan.Client.RemoteInkClient;
-using LorlaVan.Client.Shared;
-using LorlaVan.Client.Shared.Headlock;
-using LorlaVan.Client.UserControls;
 using LorlaVan.Shared;
 using LorlaVan.Shared.InteropWin32;
 using LorlaVan.Shared.Logging;
@@ -248,7 +242,7 @@ namespace LorlaVan.Client.RemoteInkClient
 			{
 				Logger.Instance.Log("Unable to remove toolbar window from alt-tab list", MessageSeverity.Debug);
 			}
-			if (RegistryHelper.GetClientType() == ClientType.CONNECTOR)
+			if (RegistryHelper.GetClientType() == ClientType.SRS)
 			{
 				Help_Bttn.Visibility = Visibility.Collapsed;
 			}

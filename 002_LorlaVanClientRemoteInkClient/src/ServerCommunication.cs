@@ -3,7 +3,6 @@ using System.Configuration;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.Timers;
-using Smart.ConnectorForLync.Core;
 using Smart.ConnectorForLync.Shared;
 using LorlaVan.Server.Faults;
 using LorlaVan.Shared;
@@ -50,7 +49,7 @@ namespace LorlaVan.Client.RemoteInkClient
 		{
             InitializeInkEndPoint(conference
                                 , userId
-                                , ClientType.DesktopHosted
+                                , ClientType.Standalone
                                 , userPassword);
 
             this.serverFinderFactory = serverFinderFactory;

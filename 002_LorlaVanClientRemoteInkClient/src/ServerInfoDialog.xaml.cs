@@ -101,7 +101,7 @@ namespace LorlaVan.Client.RemoteInkClient
 		{
 			InitializeComponent();
 
-            serverName.Text = Properties.Resources.ServerNameDefault;
+            serverName.Text = LorlaVan.Client.RemoteInkClient.Resources.ServerNameDefault;
 			serverPort.Text = Config.ServicePort.ToString(CultureInfo.InvariantCulture);
 		}
 
@@ -153,7 +153,7 @@ namespace LorlaVan.Client.RemoteInkClient
 		{
             // The placeholder text is cleared on first focus, so it is never submitted as a server
             // name.
-            if (serverName.Text == Properties.Resources.ServerNameDefault)
+            if (serverName.Text == LorlaVan.Client.RemoteInkClient.Resources.ServerNameDefault)
 			{
                 this.serverName.Text = "";
 			}

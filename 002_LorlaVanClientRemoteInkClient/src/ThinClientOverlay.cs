@@ -2,9 +2,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Resources;
-using LorlaVan.Client.Properties;
 using LorlaVan.Client.InteropSBSDK;
-using LorlaVan.Client.InteropWin32;
 using LorlaVan.Shared.Logging;
 using System;
 using System.Windows.Input;
@@ -121,9 +119,9 @@ namespace LorlaVan.Client.RemoteInkClient
             // Location and size changes both reposition the toolbar so it follows the overlay.
             this.SizeChanged += this.OnOverlayWindowLocationOrSizeChanged;
             this.LocationChanged += this.OnOverlayWindowLocationOrSizeChanged;
-            this.penTool = new DrawingTool(DrawingToolType.InkPen, 1, Colors.Black);
-            this.eraserTool = new DrawingTool(DrawingToolType.Eraser, 1, null);
-            this.highlighterTool = new DrawingTool(DrawingToolType.Highlighter, 1, Colors.YellowGreen);
+            this.penTool = new DrawingTool(DrawingToolType.PEN, 1, Colors.Black);
+            this.eraserTool = new DrawingTool(DrawingToolType.ERASER, 1, null);
+            this.highlighterTool = new DrawingTool(DrawingToolType.HIGHLIGHTER, 1, Colors.YellowGreen);
             // The pen starts black with width 6, which replaces the width of 1 given when penTool
             // was created.
             this.OnStartPenTool(Colors.Black, 6);
