@@ -241,7 +241,7 @@ namespace LorlaVan.Client.RemoteInkClient
             {
                 try 
                 {
-                    _clientProxy.Subscribe(RequesterType.Publisher, inkEnabled);
+                    _clientProxy.Subscribe(RequesterType.Host, inkEnabled);
                 }
                 catch (FaultException<LicenseNotAvailableFault>)
                 {
