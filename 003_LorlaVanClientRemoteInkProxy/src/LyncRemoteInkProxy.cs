@@ -45,7 +45,7 @@ namespace LorlaVan.Client.RemoteInkProxy
             _lyncClient = lyncClient;
             _context = context;
             LyncRemoteInkProxy._lock = oplock;
-            _clientType = ClientType.Unassigned;
+            _clientType = ClientType.None;
 
             _callback = _context.GetCallbackChannel<IRemoteInkProxyCallback>();
             _lyncClient.ForcedSignOut += ForcedSignOut;
@@ -328,7 +328,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                 throw ProxyFaultException<SubscribeFault>("Could not read subscribe response from server", ex);
             }
 
-            // Observers accept 5001, 5003 and 5004 and get a license fault on 5002; participants
+            // Hosts accept 5001, 5003 and 5004 and get a license fault on 5002; viewers
             // accept 6001 and get a not-found fault on 6002; a success code also needs a non-empty
             // conference URI.
             switch (subscribeResponse.ResponseCode)
@@ -337,7 +337,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                 case 7001:
                 case 7002:
                 case 7003:
-                    if (requesterType == RequesterType.Observer || requesterType == RequesterType.Participant)
+                    if (requesterType == RequesterType.Host || requesterType == RequesterType.Viewer)
                     {
                         // Requests of any known type with codes 7000 to 7003 are rejected with the
                         // code's name in the message.
@@ -351,7 +351,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                 case 5001:
                 case 5003:
                 case 5004:
-                    if (requesterType != RequesterType.Observer)
+                    if (requesterType != RequesterType.Host)
                     {
                         throw UnexpectedSubscribeResponseFaultException(requesterType, subscribeResponse.ResponseCode);
                     }
@@ -362,7 +362,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                     return subscribeResponse;
 
                 case 5002:
-                    if (requesterType == RequesterType.Observer)
+                    if (requesterType == RequesterType.Host)
                     {
                         throw ProxyFaultException<LicenseNotAvailableFault>("Subscribe rejected because no licenses available", null);
                     }
@@ -372,7 +372,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                     }
 
                 case 6001:
-                    if (requesterType != RequesterType.Participant)
+                    if (requesterType != RequesterType.Viewer)
                     {
                         throw UnexpectedSubscribeResponseFaultException(requesterType, subscribeResponse.ResponseCode);
                     }
@@ -383,7 +383,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                     return subscribeResponse;
 
                 case 6002:
-                    if (requesterType == RequesterType.Participant)
+                    if (requesterType == RequesterType.Viewer)
                     {
                         throw ProxyFaultException<InkConferenceNotFoundFault>(String.Format("There is no ink conference associated with that conferenceUri"), null);
                     }

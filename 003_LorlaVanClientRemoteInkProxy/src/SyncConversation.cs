@@ -174,6 +174,15 @@ namespace LorlaVan.Client.RemoteInkProxy
         private bool _credentialsRequested;
 
         /// <summary>
+        /// Initializes a new instance of the SignInRequest class, which signs in as userUri.
+        /// </summary>
+        public SignInRequest(LyncClient client, SignInAction signIn, Action<IAsyncResult> end, TimeSpan span, string userUri)
+            : base((callback, state) => signIn(userUri, null, null, callback, state), end, span)
+        {
+            _client = client;
+        }
+
+        /// <summary>
         /// Implements the SyncRequest class abstract method. Performs any tasks before waiting on the manual
         /// reset event.
         /// </summary>
