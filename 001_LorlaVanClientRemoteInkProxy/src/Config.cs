@@ -321,7 +321,9 @@ namespace LorlaVan.Client.RemoteInkProxy
             {
                 localConfig.AppSettings.Settings.Remove(key);
             }
-            localConfig.Save(ConfigurationSaveMode.Minimal);
+            // Saved with forceSaveAll: a section emptied by removals counts as unchanged on Mono,
+            // which would leave every key in the file.
+            localConfig.Save(ConfigurationSaveMode.Minimal, true);
             ConfigurationManager.RefreshSection("appSettings");
         }
     }

@@ -22,7 +22,7 @@ namespace LorlaVan.Client.RemoteInkProxy.Tests
 
         public RunningProxy()
         {
-            ServiceChannel.PrepareEnvironment();
+            TestEnvironment.Prepare();
             _bootstrapper = new NinjectSelfHostBootstrapper(() =>
                 {
                     var kernel = new StandardKernel();

@@ -6,7 +6,6 @@ using System.ServiceModel.Description;
 using System.Threading;
 using LorlaVan.Client.RemoteInkProxy;
 using LorlaVan.Shared.Logging;
-using Microsoft.Win32;
 
 namespace LorlaVan.Client.RemoteInkProxy.Tests
 {
@@ -16,13 +15,6 @@ namespace LorlaVan.Client.RemoteInkProxy.Tests
     /// </summary>
     internal static class ServiceChannel
     {
-        public static void PrepareEnvironment()
-        {
-            // LyncClientProvider hands out a client only when this key exists.
-            Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\15.0\Lync").Dispose();
-            Logger.Instance.Init(MessageSeverity.Debug, new QuietLog(), 600000);
-        }
-
         public static IRemoteInkProxy OpenProxy(Callback callback)
         {
             var factory = new DuplexChannelFactory<IRemoteInkProxy>(new InstanceContext(callback),
@@ -68,21 +60,6 @@ namespace LorlaVan.Client.RemoteInkProxy.Tests
             public void OnForcedSignOut()
             {
                 ForcedSignOut.Set();
-            }
-        }
-
-        private class QuietLog : ILogSystem
-        {
-            public void Write(string message, MessageSeverity loglevel)
-            {
-            }
-
-            public void Write(Exception exception, MessageSeverity loglevel)
-            {
-            }
-
-            public void Write(string message, Exception exception, MessageSeverity loglevel)
-            {
             }
         }
     }

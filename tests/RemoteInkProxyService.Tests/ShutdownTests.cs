@@ -12,7 +12,7 @@ namespace LorlaVan.Client.RemoteInkProxy.Tests
         [Fact]
         public void ShutdownLetsStartServiceReturn()
         {
-            ServiceChannel.PrepareEnvironment();
+            TestEnvironment.Prepare();
             var service = new Thread(() => new RemoteInkProxyService().StartService());
             service.IsBackground = true;
             service.Start();
