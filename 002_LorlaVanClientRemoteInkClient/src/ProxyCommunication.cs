@@ -472,11 +472,14 @@ namespace LorlaVan.Client.RemoteInkClient
                     }
                     catch (Exception)
                     {
-                        // The cast assumes CreateChannel returned a channel; if it threw, the
-                        // field still holds the previous value and this cleanup acts on that.
+                        // When CreateChannel itself threw (Mono connects there), there is no
+                        // channel to clean up.
                         Logger.Instance.Log("Client failed to open channel to proxy service. Retrying... (" + tryCount + "/20)");
-                        ((IClientChannel)_clientProxy).Abort();
-                        ((IClientChannel)_clientProxy).Dispose();
+                        if (_clientProxy != null)
+                        {
+                            ((IClientChannel)_clientProxy).Abort();
+                            ((IClientChannel)_clientProxy).Dispose();
+                        }
                         _clientProxy = null;
                         Thread.Sleep(1000);
                         continue;
