@@ -4,6 +4,10 @@ using System.ServiceModel;
 using LorlaVan.Client.RemoteInkClient;
 using Xunit;
 
+// The per-user settings folder is chosen through a process-wide environment variable, and every
+// settings read creates it: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RemoteInkClient.Tests
 {
     public class ServerFinderTests
