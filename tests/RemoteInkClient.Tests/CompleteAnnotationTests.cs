@@ -73,6 +73,59 @@ namespace RemoteInkClient.Tests
             Assert.Equal(injected, SBSDKFacade.Instance.Injected.Length);
         }
 
+        private static CompleteAnnotation Stroke(AnnotationType type, int width, params double[] xy)
+        {
+            var annotation = new CompleteAnnotation();
+            annotation.SetHeader(new AnnotationHeader { AnnotationGuid = Id, AnnotType = type, Color = 0xFF0000, StrokeWidth = width });
+            for (int i = 0; i < xy.Length; i += 2)
+            {
+                annotation.AddSegment(new AnnotationSegment { AnnotationGuid = Id, X = xy[i], Y = xy[i + 1] });
+            }
+            annotation.SetFooter(new AnnotationFooter { AnnotationGuid = Id });
+            return annotation;
+        }
+
+        /// <summary>
+        /// Reads the screens, so it needs a display (xvfb-run under Linux, 640x480 from 0,0).
+        /// </summary>
+        [Fact]
+        public void InjectNeedsAStartOnAScreenInAnInkAwareRegionAndDrawsPenOrErases()
+        {
+            var share = new Rectangle(100, 100, 400, 300);
+            var offScreen = new Rectangle(5000, 5000, 100, 100);
+            var regions = new HostRegions
+            {
+                RegionList = new List<HostRegion>
+                {
+                    new HostRegion { IsInkAware = false, RectangleList = new List<Rectangle> { new Rectangle(100, 100, 50, 50) } },
+                    new HostRegion { IsInkAware = true, RectangleList = new List<Rectangle> { share, offScreen } },
+                }
+            };
+            int injected = SBSDKFacade.Instance.Injected.Length;
+
+            Assert.False(Stroke(AnnotationType.Pen, 2, 5050, 5050).InjectAnnotation(regions, offScreen));
+            // The first region holding the start decides, though a later one is ink-aware.
+            Assert.False(Stroke(AnnotationType.Pen, 2, 120, 120, 300, 300).InjectAnnotation(regions, share));
+            Assert.False(Stroke(AnnotationType.Pen, 2, 300, 300).InjectAnnotation(Regions(new Rectangle(400, 100, 100, 100)), share));
+            Assert.Equal(injected, SBSDKFacade.Instance.Injected.Length);
+
+            Assert.True(Stroke(AnnotationType.Highlighter, 0, 300, 300, 310, 300, 320, 300).InjectAnnotation(regions, share));
+            Assert.True(Stroke(AnnotationType.Eraser, 8, 300, 300, 310, 300, 320, 300).InjectAnnotation(regions, share));
+            Assert.False(Stroke((AnnotationType)99, 2, 300, 300).InjectAnnotation(regions, share));
+
+            SBSDKFacade.InjectedStroke[] strokes = SBSDKFacade.Instance.Injected.Skip(injected).ToArray();
+            Assert.Equal(2, strokes.Length);
+            // The highlighter is filtered (one inner point gives three) and at least 1 wide.
+            Assert.True(strokes[0].IsHighlighter && !strokes[0].IsEraser);
+            Assert.Equal(0xFF0000u, strokes[0].Color);
+            Assert.Equal(1, strokes[0].Width);
+            Assert.Equal(5, strokes[0].Points.Length);
+            // The eraser gets the points as they came.
+            Assert.True(strokes[1].IsEraser);
+            Assert.Equal(8, strokes[1].Width);
+            Assert.Equal(new[] { 300.0, 310.0, 320.0 }, strokes[1].Points.Select(p => p.X));
+        }
+
         [Fact]
         public void FilterKeepsTheEndsAndTriplesEachInnerPoint()
         {
