@@ -2,10 +2,10 @@ using System;
 using System.Configuration;
 using System.ServiceModel;
 using System.ServiceModel.Configuration;
-using System.ServiceModel.Description;
 using System.Threading;
 using LorlaVan.Client.RemoteInkProxy;
 using LorlaVan.Shared.Logging;
+using LorlaVan.Tests;
 
 namespace LorlaVan.Client.RemoteInkProxy.Tests
 {
@@ -19,16 +19,8 @@ namespace LorlaVan.Client.RemoteInkProxy.Tests
         {
             var factory = new DuplexChannelFactory<IRemoteInkProxy>(new InstanceContext(callback),
                 new NetTcpBinding(SecurityMode.None), ConfiguredAddress(typeof(LyncRemoteInkProxy)));
-            // Mono's duplex client hands a reply to the waiting call only if its action is one of
-            // the contract's output messages; the declared faults are listed as such so that they
-            // reach the caller as FaultException<T>.
-            foreach (OperationDescription operation in factory.Endpoint.Contract.Operations)
-            {
-                foreach (FaultDescription fault in operation.Faults)
-                {
-                    operation.Messages.Add(new MessageDescription(fault.Action, MessageDirection.Output));
-                }
-            }
+            // So that the declared faults reach the caller under Mono as FaultException<T>.
+            factory.Endpoint.Behaviors.Add(new MonoFaultReplies());
             return factory.CreateChannel();
         }
 
