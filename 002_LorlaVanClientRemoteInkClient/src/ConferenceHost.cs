@@ -112,7 +112,8 @@ namespace LorlaVan.Client.RemoteInkClient
                 this.openAnnotations.Remove(key);
             }
 
-            if (!annotation.InjectAnnotation(this.hostRegions, this.sharingBounds))
+            bool injected = annotation.InjectAnnotation(this.hostRegions, this.sharingBounds);
+            if (!injected)
             {
                 Logger.Instance.Log("Annotation from " + sourceID + " was not injected", MessageSeverity.Warning);
             }
@@ -121,7 +122,7 @@ namespace LorlaVan.Client.RemoteInkClient
             AnnotationAcknowledgement acknowledgement = new AnnotationAcknowledgement
             {
                 AnnotationGuid = annotationMessage.AnnotationGuid,
-                AckCode = AnnotationAcknowledgement.Acknowledgement_Code.ACK
+                AckCode = injected ? AnnotationAcknowledgement.Acknowledgement_Code.ACK : AnnotationAcknowledgement.Acknowledgement_Code.NACK
             };
             if (!this.TrySendMessage(sourceID, acknowledgement, MessageType.Annotation))
             {

@@ -212,23 +212,29 @@ namespace RemoteInkClient.Tests
             Assert.True(region.IsInkAware);
             Assert.Equal(new[] { bounds }, region.RectangleList);
 
-            // The stroke starts outside the share, so it is refused before the screens are asked
-            // (which needs a display) and is still acknowledged.
-            Guid guid = Guid.NewGuid();
+            // One stroke starts outside the share and is refused, one inside and is injected (the
+            // screens are read, so this needs a display); both are acknowledged with their result.
+            Guid refused = Guid.NewGuid();
+            Guid drawn = Guid.NewGuid();
             int injected = SBSDKFacade.Instance.Injected.Length;
-            host.Communication.Receive("sip:other@localhost", new AnnotationSegment { AnnotationGuid = guid, X = 10, Y = 10 });
-            host.Communication.Receive("sip:viewer@localhost", new AnnotationHeader { AnnotationGuid = guid, AnnotType = AnnotationType.Pen, StrokeWidth = 2 });
-            host.Communication.Receive("sip:viewer@localhost", new AnnotationSegment { AnnotationGuid = guid, X = 10, Y = 10 });
-            host.Communication.Receive("sip:other@localhost", new AnnotationFooter { AnnotationGuid = guid });
+            host.Communication.Receive("sip:other@localhost", new AnnotationSegment { AnnotationGuid = refused, X = 10, Y = 10 });
+            host.Communication.Receive("sip:viewer@localhost", new AnnotationHeader { AnnotationGuid = refused, AnnotType = AnnotationType.Pen, StrokeWidth = 2 });
+            host.Communication.Receive("sip:viewer@localhost", new AnnotationSegment { AnnotationGuid = refused, X = 10, Y = 10 });
+            host.Communication.Receive("sip:other@localhost", new AnnotationFooter { AnnotationGuid = refused });
             Assert.Empty(host.Communication.Sent);
-            host.Communication.Receive("sip:viewer@localhost", new AnnotationFooter { AnnotationGuid = guid });
+            host.Communication.Receive("sip:viewer@localhost", new AnnotationFooter { AnnotationGuid = refused });
+            host.Communication.Receive("sip:viewer@localhost", new AnnotationHeader { AnnotationGuid = drawn, AnnotType = AnnotationType.Pen, StrokeWidth = 2 });
+            host.Communication.Receive("sip:viewer@localhost", new AnnotationSegment { AnnotationGuid = drawn, X = 300, Y = 300 });
+            host.Communication.Receive("sip:viewer@localhost", new AnnotationFooter { AnnotationGuid = drawn });
 
-            var sent = Assert.Single(host.Communication.Sent);
-            Assert.Equal("sip:viewer@localhost", sent.Item1);
-            var acknowledgement = Assert.IsType<AnnotationAcknowledgement>(sent.Item2);
-            Assert.Equal(guid, acknowledgement.AnnotationGuid);
-            Assert.Equal(AnnotationAcknowledgement.Acknowledgement_Code.ACK, acknowledgement.AckCode);
-            Assert.Equal(injected, SBSDKFacade.Instance.Injected.Length);
+            Assert.Equal(2, host.Communication.Sent.Count);
+            Assert.All(host.Communication.Sent, sent => Assert.Equal("sip:viewer@localhost", sent.Item1));
+            var acknowledgements = host.Communication.Sent.Select(sent => Assert.IsType<AnnotationAcknowledgement>(sent.Item2)).ToArray();
+            Assert.Equal(new[] { refused, drawn }, acknowledgements.Select(a => a.AnnotationGuid));
+            Assert.Equal(
+                new[] { AnnotationAcknowledgement.Acknowledgement_Code.NACK, AnnotationAcknowledgement.Acknowledgement_Code.ACK },
+                acknowledgements.Select(a => a.AckCode).ToArray());
+            Assert.Equal(injected + 1, SBSDKFacade.Instance.Injected.Length);
         }
     }
 }

@@ -12,7 +12,8 @@ namespace LorlaVan.Shared.ClientMessaging
     {
         public enum Acknowledgement_Code
         {
-            ACK
+            ACK,
+            NACK
         }
 
         [DataMember]
