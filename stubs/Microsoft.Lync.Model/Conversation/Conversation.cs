@@ -28,6 +28,7 @@ namespace Microsoft.Lync.Model.Conversation
 
             Properties = new Dictionary<ConversationProperty, object>();
             Properties[ConversationProperty.Id] = "conversation-" + System.Threading.Interlocked.Increment(ref _lastId);
+            Properties[ConversationProperty.ConversationID] = session.Id;
             if (session.ConferenceUri != null)
             {
                 Properties[ConversationProperty.ConferencingUri] = session.ConferenceUri;

@@ -1,6 +1,7 @@
 // Part of the chat client SDK stand-in: a conversation as the stand-in server holds it, with its
 // members (client conversations and server applications such as the ink bot). All members are
 // called under the server lock.
+using System;
 using System.Collections.Generic;
 
 namespace Microsoft.Lync.Model.StandIn
@@ -26,9 +27,15 @@ namespace Microsoft.Lync.Model.StandIn
         {
             _server = server;
             ConferenceUri = conferenceUri;
+            Id = Guid.NewGuid().ToString();
         }
 
         public string ConferenceUri { get; private set; }
+
+        /// <summary>
+        /// One per session, so every member's conversation gives the same ConversationID.
+        /// </summary>
+        public string Id { get; private set; }
 
         public IList<ISessionMember> Members { get { return _members.AsReadOnly(); } }
 
