@@ -1,6 +1,5 @@
 // Stand-in for the chat client SDK (Microsoft.Lync.Model): what the WPF client asks of the user's
-// running client. GetClient(false) gives the client a caller started with StandIn.RunningClient
-// (the same instance on every call) and ClientNotFoundException while none runs.
+// running client. The stand-in has none: GetClient(false) throws ClientNotFoundException.
 using System;
 using Microsoft.Lync.Model.Extensibility;
 
@@ -17,40 +16,6 @@ namespace Microsoft.Lync.Model
     public partial class LyncClient
     {
         private static readonly Automation _automation = new Automation();
-        private static LyncClient _running;
-
-        static partial void GetRunningClient(ref LyncClient client)
-        {
-            lock (_sideBySideLock)
-            {
-                if (_running != null && !_running.IsShutDown)
-                {
-                    client = _running;
-                }
-            }
-        }
-
-        /// <summary>
-        /// Set by StandIn.RunningClient.
-        /// </summary>
-        internal static LyncClient Running
-        {
-            get
-            {
-                lock (_sideBySideLock)
-                {
-                    return _running;
-                }
-            }
-            set
-            {
-                lock (_sideBySideLock)
-                {
-                    _running = value;
-                }
-            }
-        }
-
         public static Automation GetAutomation()
         {
             return _automation;

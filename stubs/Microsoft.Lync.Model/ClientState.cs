@@ -3,7 +3,6 @@ namespace Microsoft.Lync.Model
 {
     public enum ClientState
     {
-        Invalid,
         Uninitialized,
         SignedOut,
         SigningIn,

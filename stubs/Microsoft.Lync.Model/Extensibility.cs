@@ -1,6 +1,6 @@
 // Stand-in for the chat client SDK (Microsoft.Lync.Model.Extensibility): the conversation windows.
-// The stand-in client draws no windows, so a window's Handle is IntPtr.Zero until a caller that
-// shows one for the conversation sets it.
+// The stand-in client draws no windows, so a window's Handle is IntPtr.Zero and it is never full
+// screen.
 using System;
 using Microsoft.Lync.Model.Conversation;
 
@@ -24,8 +24,8 @@ namespace Microsoft.Lync.Model.Extensibility
         {
         }
 
-        public IntPtr Handle { get; set; }
+        public IntPtr Handle { get; }
 
-        public bool IsFullScreen { get; set; }
+        public bool IsFullScreen { get; }
     }
 }

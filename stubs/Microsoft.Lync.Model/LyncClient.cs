@@ -58,19 +58,13 @@ namespace Microsoft.Lync.Model
         /// <summary>
         /// true: the side-by-side client, which the caller initializes and signs in itself; a new one
         /// is started when there is none or the last one was shut down. false: the user's running
-        /// client, given by GetRunningClient; without one, ClientNotFoundException.
+        /// client, which the stand-in never has, so ClientNotFoundException.
         /// </summary>
         public static LyncClient GetClient(bool sideBySide)
         {
             if (!sideBySide)
             {
-                LyncClient running = null;
-                GetRunningClient(ref running);
-                if (running == null)
-                {
-                    throw new ClientNotFoundException("No chat client is running.");
-                }
-                return running;
+                throw new ClientNotFoundException("No chat client is running.");
             }
 
             lock (_sideBySideLock)
@@ -82,8 +76,6 @@ namespace Microsoft.Lync.Model
                 return _sideBySide;
             }
         }
-
-        static partial void GetRunningClient(ref LyncClient client);
 
         internal bool IsShutDown
         {

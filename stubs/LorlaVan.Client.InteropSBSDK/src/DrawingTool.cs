@@ -36,6 +36,6 @@ namespace LorlaVan.Client.InteropSBSDK
 
         public int StrokeWidth { get; set; }
 
-        public ToolSource Source { get; internal set; }
+        public ToolSource Source { get; }
     }
 }

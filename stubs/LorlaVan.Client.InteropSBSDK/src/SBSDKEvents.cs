@@ -1,5 +1,5 @@
 // Stand-in for the pen and board software's SDK (LorlaVan.Client.InteropSBSDK): a client's link
-// to the board. While a window is attached it receives the pen events raised on SBSDKFacade.
+// to the board. While a window is attached, SBSDKFacade holds it; the stand-in raises no pen events.
 using System;
 
 namespace LorlaVan.Client.InteropSBSDK
@@ -57,42 +57,6 @@ namespace LorlaVan.Client.InteropSBSDK
         {
             SBSDKFacade.Instance.Detach(this);
             disposed = true;
-        }
-
-        internal void RaiseXYDown(DrawingTool tool, int x, int y)
-        {
-            XYDownHandler handler = OnXYDown;
-            if (handler != null)
-            {
-                handler(tool, x, y);
-            }
-        }
-
-        internal void RaiseXYMove(int x, int y)
-        {
-            XYHandler handler = OnXYMove;
-            if (handler != null)
-            {
-                handler(x, y);
-            }
-        }
-
-        internal void RaiseXYUp(int x, int y)
-        {
-            XYHandler handler = OnXYUp;
-            if (handler != null)
-            {
-                handler(x, y);
-            }
-        }
-
-        internal void RaiseToolChange(DrawingTool tool)
-        {
-            ToolChangeHandler handler = OnToolChange;
-            if (handler != null)
-            {
-                handler(tool);
-            }
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the pen and board software's SDK (LorlaVan.Client.InteropSBSDK). It plays the
-// board: ink and erasures injected through it are kept (Injected) instead of being drawn, and the
-// pen events a caller asks for (RaiseXYDown and the like) go to every attached SBSDKEvents.
+// board: ink and erasures injected through it are kept (Injected) instead of being drawn, and it
+// holds the SBSDKEvents whose windows are attached. It raises no pen events.
 using System.Collections.Generic;
 using System.Windows;
 
@@ -69,40 +69,6 @@ namespace LorlaVan.Client.InteropSBSDK
             return true;
         }
 
-        public void RaiseXYDown(DrawingTool tool, int x, int y)
-        {
-            foreach (SBSDKEvents events in Listeners())
-            {
-                events.RaiseXYDown(tool, x, y);
-            }
-        }
-
-        public void RaiseXYMove(int x, int y)
-        {
-            foreach (SBSDKEvents events in Listeners())
-            {
-                events.RaiseXYMove(x, y);
-            }
-        }
-
-        public void RaiseXYUp(int x, int y)
-        {
-            foreach (SBSDKEvents events in Listeners())
-            {
-                events.RaiseXYUp(x, y);
-            }
-        }
-
-        /// <summary>A tool picked up from the pen tray; it reaches the listeners marked as such.</summary>
-        public void RaiseToolChange(DrawingTool tool)
-        {
-            tool.Source = ToolSource.TOOLSOURCE_SMARTBOARD;
-            foreach (SBSDKEvents events in Listeners())
-            {
-                events.RaiseToolChange(tool);
-            }
-        }
-
         internal void Attach(SBSDKEvents events)
         {
             lock (sync)
@@ -119,14 +85,6 @@ namespace LorlaVan.Client.InteropSBSDK
             lock (sync)
             {
                 return attached.Remove(events);
-            }
-        }
-
-        private SBSDKEvents[] Listeners()
-        {
-            lock (sync)
-            {
-                return attached.ToArray();
             }
         }
     }

@@ -158,14 +158,13 @@ namespace Microsoft.Lync.Model.Conversation
         /// </summary>
         private void SetState(ConversationState newState)
         {
-            ConversationState oldState = _state;
             _state = newState;
             _client.Queue.Post(() =>
             {
                 var handler = StateChanged;
                 if (handler != null)
                 {
-                    handler(this, new ConversationStateChangedEventArgs(oldState, newState));
+                    handler(this, new ConversationStateChangedEventArgs(newState));
                 }
             });
         }

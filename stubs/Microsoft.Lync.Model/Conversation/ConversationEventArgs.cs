@@ -16,13 +16,10 @@ namespace Microsoft.Lync.Model.Conversation
 
     public class ConversationStateChangedEventArgs : EventArgs
     {
-        internal ConversationStateChangedEventArgs(ConversationState oldState, ConversationState newState)
+        internal ConversationStateChangedEventArgs(ConversationState newState)
         {
-            OldState = oldState;
             NewState = newState;
         }
-
-        public ConversationState OldState { get; private set; }
 
         public ConversationState NewState { get; private set; }
     }

@@ -5,7 +5,7 @@ using Microsoft.Lync.Model.StandIn;
 
 namespace Microsoft.Lync.Model.Conversation
 {
-    public partial class Participant
+    public class Participant
     {
         internal Participant(Conversation conversation, Contact contact, bool isSelf, ISessionMember member)
         {
@@ -15,10 +15,7 @@ namespace Microsoft.Lync.Model.Conversation
             Member = member;
             Modalities = new Dictionary<ModalityTypes, Modality>();
             Modalities[ModalityTypes.InstantMessage] = new InstantMessageModality(this);
-            OnCreated();
         }
-
-        partial void OnCreated();
 
         internal Conversation Conversation { get; private set; }
 
