@@ -321,9 +321,7 @@ namespace LorlaVan.Client.RemoteInkProxy
             {
                 localConfig.AppSettings.Settings.Remove(key);
             }
-            // Saved with forceSaveAll: a section emptied by removals counts as unchanged on Mono,
-            // which would leave every key in the file.
-            localConfig.Save(ConfigurationSaveMode.Minimal, true);
+            localConfig.Save(ConfigurationSaveMode.Minimal);
             ConfigurationManager.RefreshSection("appSettings");
         }
     }

@@ -8,7 +8,7 @@ namespace LorlaVan.Client.RemoteInkProxy
     {
         static void Main(string[] args)
         {
-            // The logger starts at Verbose so it can be used while reading the configured
+            // The logger starts at Debug so it can be used while reading the configured
             // threshold, which itself may log parse warnings.
             Logger.Instance.Init(MessageSeverity.Debug, new ElvoRa(Config.LogSource));
             Logger.Instance.SetThreshold(Config.LogLevel);

@@ -101,7 +101,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 {
                     return rawValue.Split(',').Select(c => int.Parse(c, NumberStyles.Integer, CultureInfo.InvariantCulture)).ToArray();
                 }
-                catch (Exception e) when (e is FormatException || e is OverflowException)
+                catch (Exception)
                 {
                     Logger.Instance.Log("CustomColors: Cannot parse value '" + rawValue + "' as integers", MessageSeverity.Warning);
                     return null;

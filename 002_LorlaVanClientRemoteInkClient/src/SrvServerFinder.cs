@@ -52,7 +52,7 @@ namespace LorlaVan.Client.RemoteInkClient
                         return ServerFinderUtil.GetEndpointAddress(record.Target, record.Port);
                     }
                 }
-                catch (Exception ex) when (ex is SocketException || ex is ArgumentException || ex is IndexOutOfRangeException)
+                catch (Exception ex)
                 {
                     Logger.Instance.Log(string.Format("DNS SRV look-up of {0} at {1} failed", name, server), ex, MessageSeverity.Warning);
                 }
@@ -161,17 +161,13 @@ namespace LorlaVan.Client.RemoteInkClient
             StringBuilder name = new StringBuilder();
             int end = -1;
             int p = pos;
-            for (int jumps = 0; data[p] != 0; )
+            while (data[p] != 0)
             {
                 if ((data[p] & 0xC0) == 0xC0)
                 {
                     if (end < 0)
                     {
                         end = p + 2;
-                    }
-                    if (++jumps > 64)
-                    {
-                        throw new ArgumentException("DNS name pointers loop");
                     }
                     p = ((data[p] & 0x3F) << 8) | data[p + 1];
                     continue;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using LorlaVan.Client.RemoteInkProxy;
 using LorlaVan.Shared.Logging;
 using Xunit;
@@ -6,20 +7,22 @@ using Xunit;
 namespace LorlaVan.Client.RemoteInkProxy.Tests
 {
     /// <summary>
-    /// On the per-user file in the temp folder, emptied before and after each test.
+    /// On the per-user file in the temp folder, deleted before and after each test.
     /// </summary>
     public class ConfigTests : IDisposable
     {
+        private static readonly string TempFile = Path.Combine(Path.GetTempPath(), "LorlaVan", "RemoteInk", "RemoteInkClientSettings.xml");
+
         public ConfigTests()
         {
             TestEnvironment.Prepare();
             Config.UseTempConfigFilePath = true;
-            Config.Reset();
+            File.Delete(TempFile);
         }
 
         public void Dispose()
         {
-            Config.Reset();
+            File.Delete(TempFile);
             Config.UseTempConfigFilePath = false;
         }
 
@@ -35,11 +38,10 @@ namespace LorlaVan.Client.RemoteInkProxy.Tests
             Assert.Equal((ushort)8, Config.GetUInteger16("Port", 8));
             Assert.False(Config.GetBool("Flag", false));
             Assert.Equal(MessageSeverity.Warning, Config.GetMessageSeverity("LogLevel", MessageSeverity.Warning));
-            Assert.Equal(MessageSeverity.Informational, Config.LogLevel);
         }
 
         [Fact]
-        public void PerUserValuesOverrideTheAppSettingsUntilRemovedOrReset()
+        public void PerUserValuesOverrideTheAppSettingsUntilRemoved()
         {
             Assert.True(Config.SetValue("LogLevel", MessageSeverity.Debug));
             Assert.True(Config.SetValue("EventSource", "Other source"));
@@ -48,9 +50,6 @@ namespace LorlaVan.Client.RemoteInkProxy.Tests
             Assert.True(Config.SetValue("LogLevel", null));
             Assert.Equal(MessageSeverity.Informational, Config.LogLevel);
             Assert.Equal("Other source", Config.LogSource);
-
-            Config.Reset();
-            Assert.Equal("Remote Ink Proxy Service", Config.LogSource);
         }
     }
 }

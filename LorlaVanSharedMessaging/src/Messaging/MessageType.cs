@@ -11,8 +11,7 @@ namespace LorlaVan.Shared.Messaging
         ConferenceStateRequest = 3,
         HostProperty = 4,
         InkConferenceProperty = 5,
-        // Added for the client's own traffic, which no other member names: a viewer's annotation
-        // parts and the host's acknowledgement of them.
+        // A viewer's annotation parts and the host's acknowledgement of them.
         Annotation = 6
     }
 }
