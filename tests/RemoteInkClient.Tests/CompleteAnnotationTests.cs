@@ -109,21 +109,25 @@ namespace RemoteInkClient.Tests
             Assert.False(Stroke(AnnotationType.Pen, 2, 300, 300).InjectAnnotation(Regions(new Rectangle(400, 100, 100, 100)), share));
             Assert.Equal(injected, SBSDKFacade.Instance.Injected.Length);
 
+            Assert.True(Stroke(AnnotationType.Pen, 3, 300, 300, 310, 300).InjectAnnotation(regions, share));
             Assert.True(Stroke(AnnotationType.Highlighter, 0, 300, 300, 310, 300, 320, 300).InjectAnnotation(regions, share));
             Assert.True(Stroke(AnnotationType.Eraser, 8, 300, 300, 310, 300, 320, 300).InjectAnnotation(regions, share));
             Assert.False(Stroke((AnnotationType)99, 2, 300, 300).InjectAnnotation(regions, share));
 
             SBSDKFacade.InjectedStroke[] strokes = SBSDKFacade.Instance.Injected.Skip(injected).ToArray();
-            Assert.Equal(2, strokes.Length);
+            Assert.Equal(3, strokes.Length);
+            // The pen is ink in its own width, neither highlighter nor eraser.
+            Assert.False(strokes[0].IsHighlighter || strokes[0].IsEraser);
+            Assert.Equal(3, strokes[0].Width);
             // The highlighter is filtered (one inner point gives three) and at least 1 wide.
-            Assert.True(strokes[0].IsHighlighter && !strokes[0].IsEraser);
-            Assert.Equal(0xFF0000u, strokes[0].Color);
-            Assert.Equal(1, strokes[0].Width);
-            Assert.Equal(5, strokes[0].Points.Length);
+            Assert.True(strokes[1].IsHighlighter && !strokes[1].IsEraser);
+            Assert.Equal(0xFF0000u, strokes[1].Color);
+            Assert.Equal(1, strokes[1].Width);
+            Assert.Equal(5, strokes[1].Points.Length);
             // The eraser gets the points as they came.
-            Assert.True(strokes[1].IsEraser);
-            Assert.Equal(8, strokes[1].Width);
-            Assert.Equal(new[] { 300.0, 310.0, 320.0 }, strokes[1].Points.Select(p => p.X));
+            Assert.True(strokes[2].IsEraser);
+            Assert.Equal(8, strokes[2].Width);
+            Assert.Equal(new[] { 300.0, 310.0, 320.0 }, strokes[2].Points.Select(p => p.X));
         }
 
         [Fact]

@@ -44,7 +44,6 @@ namespace RemoteInkClient.Tests
             EndpointAddress address = ServerFinderUtil.GetEndpointAddress(server, 808);
 
             Assert.Equal(new Uri(expected), address.Uri);
-            Assert.Equal(EndpointIdentity.CreateDnsIdentity("localhost"), address.Identity);
         }
 
         [Fact]

@@ -1,11 +1,9 @@
 using System;
+using System.Net.Sockets;
 using System.ServiceModel;
+using System.Threading;
 using LorlaVan.Client.RemoteInkProxy;
 using Microsoft.Lync.Model.StandIn;
-using Ninject;
-using Ninject.Extensions.Wcf;
-using Ninject.Extensions.Wcf.SelfHost;
-using Ninject.Web.Common.SelfHost;
 using Smart.ConnectorForLync.Shared;
 using Xunit;
 
@@ -14,30 +12,40 @@ using Xunit;
 namespace LorlaVan.Client.RemoteInkProxy.Tests
 {
     /// <summary>
-    /// The hosts as RemoteInkProxyService.StartService composes them, open for the whole class.
+    /// The proxy service as Program starts it (StartService, which blocks, on its own thread), open
+    /// for the whole class. Ending it through IShutdown must let StartService return.
     /// </summary>
     public class RunningProxy : IDisposable
     {
-        private readonly NinjectSelfHostBootstrapper _bootstrapper;
+        private readonly Thread _service = new Thread(() => new RemoteInkProxyService().StartService());
 
         public RunningProxy()
         {
             TestEnvironment.Prepare();
-            _bootstrapper = new NinjectSelfHostBootstrapper(() =>
+            _service.IsBackground = true;
+            _service.Start();
+            for (DateTime end = DateTime.UtcNow.AddSeconds(20); ; Thread.Sleep(200))
+            {
+                try
                 {
-                    var kernel = new StandardKernel();
-                    kernel.Load(new RemoteInkProxyNinjectModule());
-                    kernel.Get<ConversationMonitor>();
-                    return kernel;
-                },
-                NinjectWcfConfiguration.Create<LyncRemoteInkProxy, NinjectServiceSelfHostFactory>(),
-                NinjectWcfConfiguration.Create<ShutdownService, NinjectServiceSelfHostFactory>());
-            _bootstrapper.Start();
+                    var channel = (ICommunicationObject)ServiceChannel.OpenProxy(new ServiceChannel.Callback());
+                    channel.Open();
+                    channel.Abort();
+                    return;
+                }
+                catch (Exception e) when ((e is CommunicationException || e is SocketException) && DateTime.UtcNow < end)
+                {
+                }
+            }
         }
 
         public void Dispose()
         {
-            _bootstrapper.Dispose();
+            ServiceChannel.OpenShutdown().Shutdown();
+            if (!_service.Join(TimeSpan.FromSeconds(20)))
+            {
+                throw new TimeoutException("StartService did not return after IShutdown.Shutdown");
+            }
         }
     }
 

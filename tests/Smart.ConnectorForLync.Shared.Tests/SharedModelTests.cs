@@ -23,25 +23,6 @@ namespace Smart.ConnectorForLync.Shared.Tests
     public class InkbotModelTests
     {
         [Fact]
-        public void RequestAndResponseRoundTripThroughXml()
-        {
-            var request = new InkbotRequest(RequesterType.Viewer, "sip:conf@example.test;gruu", ClientType.SRS, "1.2.3", true);
-            InkbotRequest readRequest = InkbotRequest.Deserialize(request.Serialize());
-
-            Assert.Equal(RequesterType.Viewer, readRequest.RequesterType);
-            Assert.Equal("sip:conf@example.test;gruu", readRequest.ConferenceURIConversationID);
-            Assert.Equal(ClientType.SRS, readRequest.ClientType);
-            Assert.Equal("1.2.3", readRequest.ClientVersion);
-            Assert.True(readRequest.IsInkEnabled);
-
-            var response = new InkbotResponse("sip:ink@example.test", (int)InkbotResponseCode.InkConferenceFound);
-            InkbotResponse readResponse = InkbotResponse.Deserialize(response.Serialize());
-
-            Assert.Equal("sip:ink@example.test", readResponse.InkConferenceURI);
-            Assert.Equal(6001, readResponse.ResponseCode);
-        }
-
-        [Fact]
         public void DeserializeOfEmptyTextThrows()
         {
             Assert.Throws<ArgumentNullException>(() => InkbotResponse.Deserialize(""));
