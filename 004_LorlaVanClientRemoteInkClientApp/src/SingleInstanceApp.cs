@@ -15,6 +15,7 @@ namespace LorlaVan.Client.RemoteInkClientApp
         /// </summary>
         private static Mutex mutex = new Mutex(false, @"LorlaVan.Client.RemoteInkClient.App");
 
+        [STAThread]
         private static void Main(string[] args)
         {
             var argsList = new List<string>(args);
