@@ -93,11 +93,12 @@ namespace LorlaVan.Shared.Logging
         }
 
         /// <summary>
-        /// The timer runs this on a thread-pool thread. It drains the whole queue in one pass.
+        /// The timer runs this on a thread-pool thread. It drains the whole queue in one pass, and
+        /// leaves it queued until Init has set a logger.
         /// </summary>
         private void ProcessQueue(object sender, ElapsedEventArgs e)
         {
-            if (!isFlushing && messagequeue.Count > 0)
+            if (!isFlushing && internalLogger != null && messagequeue.Count > 0)
             {
                 try
                 {
