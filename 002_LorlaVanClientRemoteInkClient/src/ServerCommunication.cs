@@ -114,8 +114,8 @@ namespace LorlaVan.Client.RemoteInkClient
 		{
 			var success = false;
 
-			// Once hasSubscribed is set it is never cleared in this class, so a second subscribe
-			// on the same instance returns false without contacting a server.
+			// hasSubscribed stays set until TryUnSubscribe, so a second subscribe on a subscribed
+			// instance returns false without contacting a server.
 			if (!hasSubscribed)
 			{
                 // The lambda reads userId at call time, so every finder attempt in TrySubscribe
@@ -178,7 +178,8 @@ namespace LorlaVan.Client.RemoteInkClient
 				|| state == CommunicationState.Faulted)
 			{
 				// A closing, closed or faulted channel cannot carry the call; this return leaves
-				// subState and the failure counter untouched.
+				// subState and the failure counter untouched, but allows a new subscribe.
+				hasSubscribed = false;
 				return false;
 			}
 
@@ -225,6 +226,7 @@ namespace LorlaVan.Client.RemoteInkClient
 				// The proxy is dropped whether or not the call succeeded, so later sends return
 				// false until a new subscribe creates one.
 				clientProxy = null;
+				hasSubscribed = false;
 			}
 
 			if (!result)
@@ -336,6 +338,12 @@ namespace LorlaVan.Client.RemoteInkClient
 		/// <returns></returns>
         public override Boolean TrySendMessage(String recipient, IRemoteMessage remoteMessage, MessageType messageType, out MessageFaultCode faultCode)
         {
+			// Without a proxy (before subscribe or after unsubscribe) there is no channel to send on.
+			if (clientProxy == null)
+			{
+				faultCode = MessageFaultCode.None;
+				return false;
+			}
 
 			// The recipient travels as a custom header on this one call; the scope must enclose
 			// the send so the header is attached to it. This cast requires clientProxy to be a

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -59,6 +60,69 @@ namespace RemoteInkClient.Tests
                 }
                 return head;
             }
+        }
+
+        /// <summary>
+        /// An ink server that takes every subscription; its unsubscribe cannot be reached.
+        /// </summary>
+        private class UnreachableOnUnsubscribeServer : IRemoteInk
+        {
+            public readonly List<string> Subscribed = new List<string>();
+
+            public string SubscribeView(string confid, string userId)
+            {
+                Subscribed.Add(userId);
+                return "";
+            }
+
+            public void SubscribeHost(string confid, string userId, bool inkstate, string properties)
+            {
+                Subscribed.Add(userId);
+            }
+
+            public void SendMessage(string confid, string message, int type)
+            {
+            }
+
+            public void UnSubscribe(string confid)
+            {
+                throw new CommunicationException("The server cannot be reached.");
+            }
+        }
+
+        private class ServerCommunicationTo : ServerCommunication
+        {
+            private readonly IRemoteInk server;
+
+            public ServerCommunicationTo(IRemoteInk server)
+                : base("conference-1", "sip:viewer@localhost", null, null)
+            {
+                this.server = server;
+            }
+
+            protected override IRemoteInk GetClientProxy(EndpointAddress serverEndpointAddress)
+            {
+                return server;
+            }
+        }
+
+        [Fact]
+        public void SubscribesAgainUnderTheRetryIdAfterAFailedUnsubscribeAndSendsToARecipientOnlyWhenSubscribed()
+        {
+            var server = new UnreachableOnUnsubscribeServer();
+            var communication = new ServerCommunicationTo(server);
+            var message = new StateChange { PropertyName = "Ink", PropertyValue = "on" };
+            MessageFaultCode fault;
+            string response;
+
+            Assert.False(communication.TrySendMessage("sip:host@localhost", message, MessageType.Annotation, out fault));
+            Assert.True(communication.TrySubscribeView(out response));
+            Assert.False(communication.TryUnSubscribe());
+            Assert.False(communication.TrySendMessage("sip:host@localhost", message, MessageType.Annotation, out fault));
+
+            Assert.True(communication.TrySubscribeView(out response));
+            Assert.Equal(new[] { "sip:viewer@localhost", "sip:viewer@localhost.retry1" }, server.Subscribed);
+            communication.TryUnSubscribe();
         }
 
         [Fact]
