@@ -178,7 +178,9 @@ namespace LorlaVan.Client.RemoteInkClient
 				|| state == CommunicationState.Faulted)
 			{
 				// A closing, closed or faulted channel cannot carry the call; this return leaves
-				// subState and the failure counter untouched, but allows a new subscribe.
+				// subState and the failure counter untouched, but releases the proxy and allows a
+				// new subscribe.
+				Abort();
 				hasSubscribed = false;
 				return false;
 			}
@@ -223,8 +225,9 @@ namespace LorlaVan.Client.RemoteInkClient
 			}
 			finally
 			{
-				// The proxy is dropped whether or not the call succeeded, so later sends return
-				// false until a new subscribe creates one.
+				// The proxy is released and dropped whether or not the call succeeded, so later
+				// sends return false until a new subscribe creates one.
+				Abort();
 				clientProxy = null;
 				hasSubscribed = false;
 			}
@@ -537,6 +540,8 @@ namespace LorlaVan.Client.RemoteInkClient
                     {
                         try
                         {
+                            // The proxy of a server that failed before is released first.
+                            Abort();
                             clientProxy = GetClientProxy(serverEndpointAddress);
                         }
                         catch (ConfigurationErrorsException ce)
@@ -621,7 +626,13 @@ namespace LorlaVan.Client.RemoteInkClient
 
         protected virtual CommunicationState GetCommunicationState()
         {
-            // Non-WCF proxies have no channel state and are treated as always open.
+            // Without a proxy there is no channel; non-WCF proxies have no channel state and are
+            // treated as always open.
+            if (clientProxy == null)
+            {
+                return CommunicationState.Closed;
+            }
+
             return (clientProxy is RemoteInkServiceClient) ? 
                 ((RemoteInkServiceClient)this.clientProxy).State
                 : CommunicationState.Opened;
@@ -720,8 +731,13 @@ namespace LorlaVan.Client.RemoteInkClient
 				Logger.Instance.Log("Failed to send keep-alive", MessageSeverity.Error);
 			}
 
-			// AutoReset is off, so the timer is restarted here after each send, failed or not.
-			keepAliveTimer.Start();
+			// AutoReset is off, so the timer is restarted here after each send, failed or not,
+			// unless another thread stopped or replaced it meanwhile.
+			var timer = keepAliveTimer;
+			if (timer == source)
+			{
+				timer.Start();
+			}
 		}
 
 		protected virtual void ResetKeepAliveTimer()
