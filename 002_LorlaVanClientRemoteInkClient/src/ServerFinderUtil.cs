@@ -25,12 +25,12 @@ namespace LorlaVan.Client.RemoteInkClient
 
 			try
 			{
-				// The DNS identity is fixed to "localhost", so the server certificate identity
-				// check does not use serverName.
+				// The DNS identity is the server's name, so a server certificate must match the
+				// host contacted.
 				endpointAddress =
 					new EndpointAddress(
 						new Uri(string.Format(hostFormatString, serverName, port)),
-						EndpointIdentity.CreateDnsIdentity("localhost"));
+						EndpointIdentity.CreateDnsIdentity(serverName));
 			}
 			catch (UriFormatException uEx)
 			{
