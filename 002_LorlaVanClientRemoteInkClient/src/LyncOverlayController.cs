@@ -349,7 +349,8 @@ namespace LorlaVan.Client.RemoteInkClient
         /// </summary>
         void NotifyRectangleChanged()
         {
-            if (_OnOverlayWindowLocationChanged == null)
+            OnOverlayWindowLocationChangedHandler handler = _OnOverlayWindowLocationChanged;
+            if (handler == null)
             {
                 return;
             }
@@ -361,7 +362,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 return;
             }
 
-            _OnOverlayWindowLocationChanged(rect);
+            handler(rect);
         }
 
         /// <summary>
