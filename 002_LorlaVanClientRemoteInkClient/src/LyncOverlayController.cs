@@ -495,9 +495,9 @@ namespace LorlaVan.Client.RemoteInkClient
                 if (WinInterop.GetClientRect(uiWindow, ref clientRect))
                 {
                     RECT originalClientRect = clientRect;
-                    // Here the style check runs on outerWindow, not on uiWindow as it does
-                    // elsewhere. Any change in the rect is taken to mean a scrollbar is shown.
-                    OffsetRectForScrollbars(outerWindow, ref clientRect);
+                    // The scrollbars are read from the inner UI window's style. Any change in the
+                    // rect is taken to mean a scrollbar is shown.
+                    OffsetRectForScrollbars(uiWindow, ref clientRect);
 
                     bool scrollBarsVisible = (clientRect != originalClientRect);
 
