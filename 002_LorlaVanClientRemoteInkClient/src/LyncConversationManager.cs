@@ -105,13 +105,19 @@ namespace LorlaVan.Client.RemoteInkClient
                     cm.ConversationAdded -= ConversationAdded;
                     cm.ConversationRemoved -= ConversationRemoved;
 
-                    // LCMList is null if TryInitialize returned early; any exception other than
-                    // the three caught types then escapes Dispose.
-                    foreach (LyncConversationMonitor lcm in LCMList)
+                    // LCMList is null if TryInitialize returned early. It is emptied under the lock,
+                    // so a conversation added or removed meanwhile does not change it mid-loop.
+                    lock (lcmListLock)
                     {
-                        lcm.Dispose();
+                        if (LCMList != null)
+                        {
+                            foreach (LyncConversationMonitor lcm in LCMList)
+                            {
+                                lcm.Dispose();
+                            }
+                            LCMList.Clear();
+                        }
                     }
-                    LCMList.Clear();
                 }
                 catch (System.IO.FileNotFoundException fnfe)
                 {
