@@ -44,17 +44,18 @@ namespace LorlaVan.Client.RemoteInkClient
                     return false;
                 }
                 
-                // Existing conversations are added before the events are subscribed; doing it in
-                // this order and under the lock keeps the list consistent.
+                // The events are subscribed before the existing conversations are added, so a
+                // conversation that starts in between is not missed; AddConversation keeps one
+                // monitor per conversation.
                 LCMList = new List<LyncConversationMonitor>();
 
                 ConversationManager cm = LyncClient.GetClient(false).ConversationManager;
+                cm.ConversationAdded += ConversationAdded;
+                cm.ConversationRemoved += ConversationRemoved;
                 foreach (Conversation conv in cm.Conversations)
                 {
                     AddConversation(conv);
                 }
-                cm.ConversationAdded += ConversationAdded;
-                cm.ConversationRemoved += ConversationRemoved;
 
                 success = true;
             }
@@ -161,7 +162,14 @@ namespace LorlaVan.Client.RemoteInkClient
             {
                 lock (lcmListLock)
                 {
-                    LCMList.Add(lcm);
+                    if (LCMList.Exists(monitor => monitor.Conversation == conv))
+                    {
+                        lcm.Dispose();
+                    }
+                    else
+                    {
+                        LCMList.Add(lcm);
+                    }
                 }
             }
             else
