@@ -51,9 +51,10 @@ namespace LorlaVan.Client.RemoteInkClient
         {
             // Read without the lock, so it may flag a communication object that is about to be
             // replaced.
-            if (this.serverCommunication != null)
+            IServerCommunication communication = this.serverCommunication;
+            if (communication != null)
             {
-                this.serverCommunication.TerminationPending = true;
+                communication.TerminationPending = true;
             }
         }
 
@@ -103,12 +104,13 @@ namespace LorlaVan.Client.RemoteInkClient
         protected bool TryUnsubscribe()
         {
             bool isSuccessful = false;
-            if (this.serverCommunication != null)
+            IServerCommunication communication = this.serverCommunication;
+            if (communication != null)
             {
                 Logger.Instance.Log("Setting IServerCommunication::TerminationPending = true");
                 // Set before taking the lock so a send already waiting on the lock sees it and
                 // returns false instead of sending on a connection being torn down.
-                this.serverCommunication.TerminationPending = true;
+                communication.TerminationPending = true;
                 lock (this.accessLock)
                 {
                     // Checked again inside the lock because another thread may have cleared it
