@@ -211,11 +211,12 @@ namespace LorlaVan.Client.RemoteInkClient
         private void ApplicationSharingModality_ParticipationStateChanged(object sender, ParticipationStateChangedEventArgs e)
         {
             // Detect when the other user has stopped sharing
-            if (e.NewState == ParticipationState.Disabled && this.ConferenceParticipant != null)
+            IConferenceParticipant participant = this.ConferenceParticipant;
+            if (e.NewState == ParticipationState.Disabled && participant != null)
             {
                 // The other side stopped sharing; the participant is marked for termination rather
                 // than disposed here, and the next update disposes it.
-                this.ConferenceParticipant.SetTerminationPending();
+                participant.SetTerminationPending();
             }
 
             // Detect when sharing starts and try and initiate a conference
