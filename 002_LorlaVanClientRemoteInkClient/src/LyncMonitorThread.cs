@@ -89,9 +89,10 @@ namespace LorlaVan.Client.RemoteInkClient
 
                 try
                 {
-                    // Post-decrement means countDown finishes at -1 when the loop runs out; Set
-                    // and the periodic timer always overwrite it before the next pass.
-                    while (countDown-- > 0)
+                    // The decrement is atomic, so a count that Set or the periodic timer writes
+                    // meanwhile is kept. countDown finishes at -1 when the loop runs out; Set and
+                    // the periodic timer always overwrite it before the next pass.
+                    while (Interlocked.Decrement(ref countDown) >= 0)
                     {
                         Thread.Sleep(CHECK_INTERVAL_MS);
 
