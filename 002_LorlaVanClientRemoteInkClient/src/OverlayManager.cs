@@ -104,11 +104,12 @@ namespace LorlaVan.Client.RemoteInkClient
                 }
                 // If the starter has already timed out and cleared the handle, the overlay is
                 // built but never shown.
-                if (this.OverlayAcetateReady != null)
+                EventWaitHandle overlayAcetateReady = this.OverlayAcetateReady;
+                if (overlayAcetateReady != null)
                 {
                     // Signal before ShowDialog, because ShowDialog blocks this thread until the
                     // overlay closes.
-                    this.OverlayAcetateReady.Set();
+                    overlayAcetateReady.Set();
                     // Runs the modal loop that keeps this thread alive; when the loop ends, the
                     // thread exits.
                     this.OverlayAcetate.ShowDialog();
