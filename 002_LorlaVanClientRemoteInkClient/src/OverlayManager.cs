@@ -162,6 +162,8 @@ namespace LorlaVan.Client.RemoteInkClient
                     // of calling Close from another thread.
                     this.OverlayAcetate.Dispatcher.InvokeShutdown();
                 }
+                // The closed overlay is let go, so later calls skip it and a repeat stop gives false.
+                this.OverlayAcetate = null;
             }
             catch (InvalidOperationException ex)
             {
