@@ -168,6 +168,12 @@ namespace LorlaVan.Client.RemoteInkClient
                 sbsdkEvents.Dispose();
                 sbsdkEvents = null;
             }
+            else if (sbsdkEvents != null)
+            {
+                // An SDK that is not loaded was never attached, but is disposed all the same.
+                sbsdkEvents.Dispose();
+                sbsdkEvents = null;
+            }
             return retVal;
         }
         #endregion
