@@ -129,6 +129,12 @@ namespace LorlaVan.Client.RemoteInkClient
 				sbsdkEvents.Dispose();
 				sbsdkEvents = null;
 			}
+			else
+			{
+				// An SDK that is not loaded was never attached, but is disposed all the same.
+				sbsdkEvents.Dispose();
+				sbsdkEvents = null;
+			}
 			return result;
 		}
 	}
