@@ -183,8 +183,13 @@ namespace LorlaVan.Client.RemoteInkProxy
 
                 var subscribeResponse = ProcessSubscribeResponse(requesterType, _subscribeResponse);
 
-                // The handler is attached before joining so messages arriving during the join
-                // reach the callback.
+                // A conference joined by an earlier Subscribe is left before it is replaced. The
+                // handler is attached before joining so messages arriving during the join reach
+                // the callback.
+                if (_inkConference != null)
+                {
+                    Unsubscribe();
+                }
                 _inkConference = new SyncConversation();
                 _inkConference.MessageReceived += Handle_InkConferenceResponseReceived;
                 _lyncClient.JoinConference(subscribeResponse.InkConferenceURI, ref _inkConference);
@@ -444,13 +449,30 @@ namespace LorlaVan.Client.RemoteInkProxy
         private void InstanceContext_Closed(object sender, EventArgs e)
         {
             // Unhooks from the shared client when the session closes so a forced sign-out is not
-            // sent to a dead session.
+            // sent to a dead session, and leaves its ink conference.
             _lyncClient.ForcedSignOut -= ForcedSignOut;
+            LeaveInkConference();
         }
 
         private void InstanceContext_Faulted(object sender, EventArgs e)
         {
             _lyncClient.ForcedSignOut -= ForcedSignOut;
+            LeaveInkConference();
+        }
+
+        private void LeaveInkConference()
+        {
+            if (_inkConference != null)
+            {
+                try
+                {
+                    Unsubscribe();
+                }
+                catch (FaultException)
+                {
+                    // Unsubscribe has logged the failure; the session is gone, so nobody is told.
+                }
+            }
         }
     }
 }

@@ -1,10 +1,14 @@
 using System;
+using System.Linq;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using LorlaVan.Client.RemoteInkProxy;
+using Microsoft.Lync.Model;
+using Microsoft.Lync.Model.Conversation;
 using Microsoft.Lync.Model.StandIn;
 using Smart.ConnectorForLync.Shared;
+using Smart.ConnectorForLync.Shared.Model;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -123,6 +127,43 @@ namespace LorlaVan.Client.RemoteInkProxy.Tests
             ChatServer.Current.SignOut(User);
 
             Assert.True(_callback.ForcedSignOut.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void SubscribingAgainOrEndingTheSessionLeavesTheEarlierInkConference()
+        {
+            const string Bot = "sip:testbot@localhost";
+            LyncClient bot = ChatServer.Current.CreateClient();
+            bot.EndInitialize(bot.BeginInitialize(null, null));
+            bot.EndSignIn(bot.BeginSignIn(Bot, null, null, null, null));
+            int conferences = 0;
+            // An ink bot that has a conference for each viewer request, a new one each time.
+            bot.ConversationManager.ConversationAdded += (sender, e) =>
+            {
+                var conversation = new SyncConversation();
+                conversation.MessageReceived += (uri, text) =>
+                {
+                    if (text != "toast")
+                    {
+                        string reply = new InkbotResponse("sip:ink-" + Interlocked.Increment(ref conferences) + "@localhost", 6001).Serialize();
+                        ThreadPool.QueueUserWorkItem(state => conversation.SendMessage(reply));
+                    }
+                };
+                conversation.Initialize(e.Conversation, bot);
+            };
+            Func<int> joined = () => LyncClient.GetClient(true).ConversationManager.Conversations.Count(c => c.Properties.ContainsKey(ConversationProperty.ConferencingUri));
+            _proxy.Initialize("conference-1", User, ClientType.Standalone, Bot);
+
+            _proxy.Subscribe(RequesterType.Viewer, true);
+            _proxy.Subscribe(RequesterType.Viewer, true);
+
+            Assert.Equal(1, joined());
+            ((ICommunicationObject)_proxy).Abort();
+            for (DateTime end = DateTime.UtcNow.AddSeconds(10); joined() != 0 && DateTime.UtcNow < end; )
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Equal(0, joined());
         }
     }
 }
