@@ -228,6 +228,7 @@ namespace LorlaVan.Client.RemoteInkProxy
         private LyncClient _client;
         private ConversationAction _action;
         private Conversation _conversation;
+        private readonly List<Conversation> _added = new List<Conversation>();
 
         public Conversation Conversation { get { return _conversation; } }
 
@@ -248,10 +249,18 @@ namespace LorlaVan.Client.RemoteInkProxy
         protected override void Before()
         {
             // The handler is subscribed before the action runs, because ConversationAdded may fire
-            // during the call. The conversation field is assigned only after the action returns,
-            // so an event raised inside the action does not yet match it.
+            // during the call. Conversations added before the action returns are kept, so the one
+            // it created still releases the wait.
             _client.ConversationManager.ConversationAdded += new EventHandler<ConversationManagerEventArgs>(ConversationAdded);
-            _conversation = _action();
+            Conversation conversation = _action();
+            lock (_added)
+            {
+                _conversation = conversation;
+                if (_added.Contains(conversation))
+                {
+                    _event.Set();
+                }
+            }
         }
 
         /// <summary>
@@ -267,9 +276,16 @@ namespace LorlaVan.Client.RemoteInkProxy
         {
             // Only the conversation this request created releases the wait, and other added
             // conversations are ignored.
-            if (e.Conversation.Equals(_conversation))
+            lock (_added)
             {
-                _event.Set();
+                if (_conversation == null)
+                {
+                    _added.Add(e.Conversation);
+                }
+                else if (e.Conversation.Equals(_conversation))
+                {
+                    _event.Set();
+                }
             }
         }
     }
