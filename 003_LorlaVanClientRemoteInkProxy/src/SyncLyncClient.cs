@@ -221,8 +221,12 @@ namespace LorlaVan.Client.RemoteInkProxy
                     ForcedSignOut(this, new EventArgs());
                 }
             }
-            // Reset on every state change so a SignOut call suppresses only the next transition.
-            _forcedSignOut = true;
+            // Reset on every state change but the step into SigningOut, so a SignOut call
+            // suppresses only the sign-out it starts, through both of its steps.
+            if (e.NewState != ClientState.SigningOut)
+            {
+                _forcedSignOut = true;
+            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using LorlaVan.Client.RemoteInkProxy;
 using Microsoft.Lync.Model;
@@ -49,6 +50,37 @@ namespace LorlaVan.Client.RemoteInkProxy.Tests
             request.Run();
 
             Assert.NotNull(request.Conversation);
+        }
+
+        [Fact]
+        public void SignOutPassingThroughSigningOutIsNotReportedAsForced()
+        {
+            TestEnvironment.Prepare();
+            LyncClient lync = ChatServer.Current.CreateClient();
+            SyncLyncClient client = null;
+            // The chat client reports SignedIn to SigningOut before SigningOut to SignedOut; the
+            // stand-in raises only the second, so the first is handed to the wrapper just before it.
+            lync.StateChanged += (sender, e) =>
+            {
+                if (e.NewState == ClientState.SignedOut)
+                {
+                    var step = Activator.CreateInstance(typeof(ClientStateChangedEventArgs), BindingFlags.NonPublic | BindingFlags.Instance,
+                        null, new object[] { ClientState.SignedIn, ClientState.SigningOut }, null);
+                    typeof(SyncLyncClient).GetMethod("StateChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(client, new[] { sender, step });
+                }
+            };
+            using (client = new SyncLyncClient(lync))
+            {
+                client.Initialize();
+                client.SignIn("sip:erin@localhost");
+                bool forced = false;
+                client.ForcedSignOut += (sender, e) => forced = true;
+
+                client.SignOut();
+
+                Assert.Equal(ClientState.SignedOut, client.ClientState);
+                Assert.False(forced);
+            }
         }
     }
 }
