@@ -58,10 +58,15 @@ namespace LorlaVan.Client.RemoteInkProxy
                 if (disableFeedbackSounds)
                 {
                     lyncKey.SetValue(_playSoundFeedbackName, 0);
-                    lyncClient = LyncClient.GetClient(true);
-                    // Restores the user's setting right after GetClient; if GetClient throws, this
-                    // line is skipped and the value stays 0.
-                    lyncKey.SetValue(_playSoundFeedbackName, playSoundFeedback, RegistryValueKind.DWord);
+                    try
+                    {
+                        lyncClient = LyncClient.GetClient(true);
+                    }
+                    finally
+                    {
+                        // Restores the user's setting right after GetClient, also when it throws.
+                        lyncKey.SetValue(_playSoundFeedbackName, playSoundFeedback, RegistryValueKind.DWord);
+                    }
                 }
                 else
                 {
