@@ -75,9 +75,9 @@ namespace LorlaVan.Client.RemoteInkProxy
             }
             catch (Exception exc)
             {
-                // Only the exception type is logged, and lyncClient stays null, so any failure
-                // yields null rather than an exception.
-                Logger.Instance.Log(string.Format("Setting Lync playSoundFeedback registry key throws exception: {0}", exc.GetType().ToString()), MessageSeverity.Error);
+                // The exception is logged whole, and lyncClient stays null, so any failure yields
+                // null rather than an exception.
+                Logger.Instance.Log("Setting Lync playSoundFeedback registry key throws exception", exc, MessageSeverity.Error);
             }
             finally
             {
