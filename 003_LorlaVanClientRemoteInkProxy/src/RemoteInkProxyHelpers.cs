@@ -49,18 +49,20 @@ namespace LorlaVan.Client.RemoteInkProxy
                             int processId = Convert.ToInt32(obj["ProcessId"]);
                             Logger.Instance.Log(string.Format("Terminating side-by-side Lync process with PID: {0}", processId));
 
-                            Process process = Process.GetProcessById(processId);
-                            // Kill is not a graceful exit, so the process gets no chance to clean
-                            // up.
-                            process.Kill();
-
-                            // Wait for the process to exit for up to 3 seconds.
-                            if (!process.WaitForExit(3000))
+                            using (Process process = Process.GetProcessById(processId))
                             {
-                                // Success is optional, log if it fails.
-                                Logger.Instance.Log(string.Format(
-                                    "Side-by-side Lync process with PID {0} failed to terminate within 3 seconds.", processId), 
-                                    MessageSeverity.Informational);
+                                // Kill is not a graceful exit, so the process gets no chance to
+                                // clean up.
+                                process.Kill();
+
+                                // Wait for the process to exit for up to 3 seconds.
+                                if (!process.WaitForExit(3000))
+                                {
+                                    // Success is optional, log if it fails.
+                                    Logger.Instance.Log(string.Format(
+                                        "Side-by-side Lync process with PID {0} failed to terminate within 3 seconds.", processId), 
+                                        MessageSeverity.Informational);
+                                }
                             }
                         }
                     }
