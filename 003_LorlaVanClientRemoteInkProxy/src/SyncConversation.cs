@@ -467,6 +467,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                 if (_conversation != null)
                 {
                     _conversation.ParticipantAdded -= Conversation_ParticipantAdded;
+                    _lyncClient.ConversationManager.ConversationRemoved -= ConversationManager_ConversationRemoved;
 
                     // End is skipped for a conversation that has already terminated.
                     if (_conversation.State != ConversationState.Terminated)
@@ -565,7 +566,7 @@ namespace LorlaVan.Client.RemoteInkProxy
             
             _conversation = conversation;
             _lyncClient = lyncClient;
-            // This subscription is never removed in Dispose.
+            // Removed again in Dispose.
             _lyncClient.ConversationManager.ConversationRemoved += new EventHandler<ConversationManagerEventArgs>(ConversationManager_ConversationRemoved);
 
             // Only participants already in the conversation are wired here, and later arrivals are
