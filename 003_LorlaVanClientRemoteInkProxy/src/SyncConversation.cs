@@ -477,8 +477,8 @@ namespace LorlaVan.Client.RemoteInkProxy
                         _conversation.End();
                     }
 
-                    // Message and participant calls made after this point will fail on a null
-                    // conversation.
+                    // Participant calls made after this point will fail on a null conversation,
+                    // and SendMessage refuses them as terminated.
                     _conversation = null;
                 }
             }
@@ -625,11 +625,14 @@ namespace LorlaVan.Client.RemoteInkProxy
         /// <param name="message">The message to be sent.</param>
         public void SendMessage(string message)
         {
-            // Sending is refused early for a conversation that is invalid or terminated.
-            if (_conversation.State == ConversationState.Invalid ||
-                _conversation.State == ConversationState.Terminated)
+            // Sending is refused early for a conversation that is invalid or terminated. The field
+            // is read once, since Dispose on another thread may null it; that counts as terminated.
+            Conversation conversation = _conversation;
+            ConversationState conversationState = (conversation != null) ? conversation.State : ConversationState.Terminated;
+            if (conversationState == ConversationState.Invalid ||
+                conversationState == ConversationState.Terminated)
             {
-                throw new ConversationStateException(_conversation.State, null);
+                throw new ConversationStateException(conversationState, null);
             }
 
             IDictionary<InstantMessageContentType, string> textMessage = new Dictionary<InstantMessageContentType, string>();
@@ -648,7 +651,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                 return;
             }
 
-            InstantMessageModality modailty = (InstantMessageModality)_conversation.Modalities[ModalityTypes.InstantMessage];
+            InstantMessageModality modailty = (InstantMessageModality)conversation.Modalities[ModalityTypes.InstantMessage];
 
             if (modailty.CanInvoke(ModalityAction.SendInstantMessage))
             {
