@@ -22,8 +22,9 @@ namespace LorlaVan.Client.RemoteInkProxy
             Bind<IOperationContext>().To<CurrentOperationContext>().InSingletonScope();
             Bind<ManualResetEvent>().ToConstant(RemoteInkProxyHelpers.DisposalEvent).InSingletonScope();
             Bind<ConversationMonitor>().ToSelf().InSingletonScope();
-            // No scope given, so each resolution creates a new object.
-            Bind<Object>().ToMethod(context => new Object()).Named("oplock");
+            // One object for every session, since each proxy stores it in the static lock that
+            // keeps concurrent sessions from signing the shared client in twice.
+            Bind<Object>().ToMethod(context => new Object()).InSingletonScope().Named("oplock");
         }
     }
 }
