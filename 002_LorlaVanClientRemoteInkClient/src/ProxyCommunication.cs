@@ -172,8 +172,16 @@ namespace LorlaVan.Client.RemoteInkClient
                 // again, instead of using a stale session.
                 _initializedState.Reset();
                 _subscribedState.Reset();
-                RecoverConnectionState();
-                _isReconnecting = false;
+                try
+                {
+                    RecoverConnectionState();
+                }
+                finally
+                {
+                    // Cleared even when recovery throws (credentials, licences), so later state
+                    // changes are recorded again.
+                    _isReconnecting = false;
+                }
             }
         }
 
@@ -538,15 +546,20 @@ namespace LorlaVan.Client.RemoteInkClient
                 // Give the foreign program a chance to reopen
                 Thread.Sleep(2000);
 
-                // Reconnect to proxy service and recover connection state to subcribe as viewer
-                if (ConnectToService(forceRestart))
+                try
                 {
-                    RecoverConnectionState();
+                    // Reconnect to proxy service and recover connection state to subcribe as viewer
+                    if (ConnectToService(forceRestart))
+                    {
+                        RecoverConnectionState();
+                    }
                 }
-
-                // Cleared even when reconnection failed, so the next state change is recorded
-                // normally again.
-                _isReconnecting = false;
+                finally
+                {
+                    // Cleared even when reconnection failed or recovery threw, so the next state
+                    // change is recorded normally again.
+                    _isReconnecting = false;
+                }
             }
         }
 

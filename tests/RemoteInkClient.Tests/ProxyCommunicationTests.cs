@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Net.Sockets;
+using System.Threading;
 using System.Threading.Tasks;
 using LorlaVan.Client.RemoteInkClient;
 using Microsoft.Win32;
@@ -32,7 +34,55 @@ namespace RemoteInkClient.Tests
             }
             finally
             {
-                new ShutdownClient("NamedPipeBindingProxyShutdownEndpoint").Shutdown();
+                ShutDownProxy();
+            }
+        }
+
+        [Fact]
+        public async Task RecoveryThatThrowsStillLetsLaterStatesBeRecorded()
+        {
+            Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\15.0\Lync").Dispose();
+            var proxy = new ProxyCommunication();
+            try
+            {
+                Assert.True(proxy.InitializeInkEndPoint("conference-2", "sip:host@localhost", ClientType.SRS, null));
+                Assert.Throws<OutOfLicensesException>(() => proxy.TrySubscribeHost(true, null));
+
+                // Recovering from a forced sign-out replays the last state, the refused host
+                // subscription, so the ink bot refuses it again.
+                Assert.Throws<OutOfLicensesException>(() => proxy.OnForcedSignOut());
+
+                // Initializing again is now the state to restore: the next recovery only signs in.
+                Assert.True(proxy.InitializeInkEndPoint("conference-2", "sip:host@localhost", ClientType.SRS, null));
+                proxy.OnForcedSignOut();
+            }
+            finally
+            {
+                // As above, closing the duplex session does not complete on Mono.
+                Task disposal = Task.Run(() => proxy.Dispose());
+                await Task.WhenAny(disposal, Task.Delay(TimeSpan.FromSeconds(2)));
+                ShutDownProxy();
+            }
+        }
+
+        /// <summary>
+        /// Ends the proxy and waits (at most 10 seconds) until its port is free, so that the next
+        /// test's proxy can listen on it.
+        /// </summary>
+        private static void ShutDownProxy()
+        {
+            new ShutdownClient("NamedPipeBindingProxyShutdownEndpoint").Shutdown();
+            for (int i = 0; i < 100; i++)
+            {
+                try
+                {
+                    new TcpClient("localhost", 8391).Close();
+                }
+                catch (SocketException)
+                {
+                    return;
+                }
+                Thread.Sleep(100);
             }
         }
     }
