@@ -336,21 +336,22 @@ namespace LorlaVan.Client.RemoteInkClient
             // Send request for initial host properties for ConferenceState message
             MessageFaultCode faultCode;
             ConferenceStateRequest conferenceStateRequest = new ConferenceStateRequest();
+            // Reset and set before the request is sent, so a reply arriving at once is taken as the
+            // reply, and a later viewer subscribe waits for a fresh reply.
+            _initialConferenceStateReceivedEvent.Reset();
+            _waitingForInitialConferenceState = true;
             Logger.Instance.Log("Sending ConferenceStateRequest for initial host info");
             if (!TrySendMessage(conferenceStateRequest, MessageType.ConferenceStateRequest, out faultCode))
             {
+                _waitingForInitialConferenceState = false;
                 Logger.Instance.Log("Could not send ConferenceStateRequest message to channel, faultCode: " + faultCode, MessageSeverity.Error);
                 return false;
             }
 
             Logger.Instance.Log("Waiting for initial conference state message");
-            // Set after the request is sent, so a reply arriving before this line would be handed
-            // on as a normal message and the wait would time out.
-            _waitingForInitialConferenceState = true;
-            // The event is never reset, so after the first reply a later viewer subscribe passes
-            // the wait at once with the stored data.
             if (!_initialConferenceStateReceivedEvent.WaitOne(TimeSpan.FromSeconds(30)))
             {
+                _waitingForInitialConferenceState = false;
                 Logger.Instance.Log("Timeout while waiting to receive initial conference state from host", MessageSeverity.Error);
                 return false;
             }
