@@ -45,6 +45,11 @@ namespace LorlaVan.Client.RemoteInkClient
         /// ConferenceState object based on message received from host and property updates observed while proxying requests to sip server
         /// </summary>
         private ConferenceState _cachedConferenceState; 
+        /// <summary>
+        /// Held while the cached state's host properties change and while a message is serialized,
+        /// since the cached state is sent from the callback thread.
+        /// </summary>
+        private object _cachedConferenceStateLock = new Object();
 
         /// <summary>
         /// Client state
@@ -384,7 +389,12 @@ namespace LorlaVan.Client.RemoteInkClient
         public override bool TrySendMessage(IRemoteMessage remoteMessage, MessageType messageType, out MessageFaultCode faultCode)
         {
             string serializedMessage = "";
-            if (!MessageSerializer.SerializeToXmlString(remoteMessage, out serializedMessage))
+            bool serialized;
+            lock (_cachedConferenceStateLock)
+            {
+                serialized = MessageSerializer.SerializeToXmlString(remoteMessage, out serializedMessage);
+            }
+            if (!serialized)
             {
                 Logger.Instance.Log("Unable to serialize outgoing message", MessageSeverity.Error);
                 faultCode = MessageFaultCode.SendMessageMalformed;
@@ -731,13 +741,16 @@ namespace LorlaVan.Client.RemoteInkClient
                 {
                     // Adds or overwrites, so a late viewer gets the latest value of every host
                     // property seen.
-                    if (_cachedConferenceState.HostProperties.ContainsKey(stateChange.PropertyName))
+                    lock (_cachedConferenceStateLock)
                     {
-                        _cachedConferenceState.HostProperties[stateChange.PropertyName] = stateChange.PropertyValue;
-                    }
-                    else
-                    {
-                        _cachedConferenceState.HostProperties.Add(stateChange.PropertyName, stateChange.PropertyValue);
+                        if (_cachedConferenceState.HostProperties.ContainsKey(stateChange.PropertyName))
+                        {
+                            _cachedConferenceState.HostProperties[stateChange.PropertyName] = stateChange.PropertyValue;
+                        }
+                        else
+                        {
+                            _cachedConferenceState.HostProperties.Add(stateChange.PropertyName, stateChange.PropertyValue);
+                        }
                     }
                     Logger.Instance.Log("Updated cached conference state: " + stateChange.PropertyName);
                 }
