@@ -765,7 +765,7 @@ namespace LorlaVan.Client.RemoteInkClient
 
         /// <summary>
         /// Dispose. 
-        /// Closes the WCF channel and releases the wait handles.
+        /// Closes the WCF channel, aborts its factory and releases the wait handles.
         /// </summary>
         public override void Dispose()
         {
@@ -777,6 +777,9 @@ namespace LorlaVan.Client.RemoteInkClient
                 ((IClientChannel)_clientProxy).Dispose();
                 _clientProxy = null;
             }
+            // Aborted rather than closed, so a duplex channel that does not close cannot hold up
+            // disposal.
+            _namedPipeBindingFactory.Abort();
 
             // Waits blocked on these handles then hit ObjectDisposedException, which the wait
             // helpers treat as not ready.
