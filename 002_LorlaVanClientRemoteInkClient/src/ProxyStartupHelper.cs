@@ -49,6 +49,12 @@ namespace LorlaVan.Client.RemoteInkClient
                                 MessageSeverity.Warning);
                         }
                     }
+                    catch (Exception ex)
+                    {
+                        // For example, the process exited after it was listed; the rest are still
+                        // terminated.
+                        Logger.Instance.Log("Exception thrown in ShutdownProxyService", ex, MessageSeverity.Warning);
+                    }
                     finally
                     {
                         proxyProcess.Dispose();
@@ -57,8 +63,8 @@ namespace LorlaVan.Client.RemoteInkClient
             }
             catch (Exception ex)
             {
-                // An exception on one process ends the loop for the rest. It is logged as a
-                // warning, not rethrown, so StartProxyProcess still runs.
+                // An exception while listing the processes is logged as a warning, not rethrown,
+                // so StartProxyProcess still runs.
                 Logger.Instance.Log("Exception thrown in ShutdownProxyService", ex, MessageSeverity.Warning);
             }
         }
