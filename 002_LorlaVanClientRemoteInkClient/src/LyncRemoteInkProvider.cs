@@ -44,6 +44,8 @@ namespace LorlaVan.Client.RemoteInkClient
 
                         try
                         {
+                            // Removes the handler a client exception left attached on the last pass.
+                            LyncClient.GetClient(false).StateChanged -= StateChanged;
                             LyncClient.GetClient(false).StateChanged += StateChanged;
 
                             bool event_set = false;
