@@ -149,7 +149,15 @@ namespace LorlaVan.Client.RemoteInkClient
                 try
                 {
                     ShutdownClient shutdownClient = new ShutdownClient("NamedPipeBindingProxyShutdownEndpoint");
-                    shutdownClient.Shutdown();
+                    try
+                    {
+                        shutdownClient.Shutdown();
+                    }
+                    finally
+                    {
+                        // Aborted rather than closed: the proxy is ending and may not answer a close.
+                        shutdownClient.Abort();
+                    }
                 }
                 catch (Exception e)
                 {
