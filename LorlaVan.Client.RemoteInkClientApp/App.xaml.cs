@@ -14,7 +14,7 @@ namespace LorlaVan.Client.RemoteInkClientApp
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            Logger.Instance.Init(MessageSeverity.Debug, new ElvoRa(Config.LogSource));
+            Logger.Instance.Init(MessageSeverity.Debug, new EventLogSystem(Config.LogSource));
             Logger.Instance.SetThreshold(Config.LogLevel);
             Logger.Instance.Log("Client Started");
             // ProcessExit also calls Application_Exit, so disposal may run twice; DisposeLCM nulls

@@ -10,7 +10,7 @@ namespace LorlaVan.Client.RemoteInkProxy
         {
             // The logger starts at Debug so it can be used while reading the configured
             // threshold, which itself may log parse warnings.
-            Logger.Instance.Init(MessageSeverity.Debug, new ElvoRa(Config.LogSource));
+            Logger.Instance.Init(MessageSeverity.Debug, new EventLogSystem(Config.LogSource));
             Logger.Instance.SetThreshold(Config.LogLevel);
 
             Logger.Instance.Log("Proxy service Started");

@@ -11,7 +11,7 @@ namespace LorlaVan.Shared.Logging
     /// <summary>
     /// This writes entries to the Windows event log under the source given to the constructor.
     /// </summary>
-    public class ElvoRa : ILogSystem
+    public class EventLogSystem : ILogSystem
     {
         /// <summary>
         /// This is the name of the event log, not the event source.
@@ -20,7 +20,7 @@ namespace LorlaVan.Shared.Logging
 
         private string eventSource;
 
-        public ElvoRa(string source)
+        public EventLogSystem(string source)
         {
             eventSource = source;
         }
