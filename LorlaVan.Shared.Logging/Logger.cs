@@ -76,7 +76,7 @@ namespace LorlaVan.Shared.Logging
 
             this.LoggingThreshold = loggingThreshold;
             this.internalLogger = internalLogger;
-            this.timerInterval = (double)interval;
+            this.timerInterval = interval;
             if (timerInterval > 0)
             {
                 eventTimer.Interval = timerInterval;
@@ -145,16 +145,16 @@ namespace LorlaVan.Shared.Logging
                 switch (logmessage.Type)
                 {
                     case QueueMessage.QueueType.MessageOnly:
-                        internalLogger.Write(logmessage.ExceptionMessage, logmessage.MessageType);
+                        internalLogger.Write(logmessage.Message, logmessage.Severity);
                         break;
                     case QueueMessage.QueueType.ExceptionOnly:
-                        internalLogger.Write(logmessage.ExceptionObject, logmessage.MessageType);
+                        internalLogger.Write(logmessage.ExceptionObject, logmessage.Severity);
                         break;
                     case QueueMessage.QueueType.MessageAndException:
-                        internalLogger.Write(logmessage.ExceptionMessage, logmessage.ExceptionObject, logmessage.MessageType);
+                        internalLogger.Write(logmessage.Message, logmessage.ExceptionObject, logmessage.Severity);
                         break;
                     default:
-                        internalLogger.Write(logmessage.ExceptionMessage, logmessage.MessageType);
+                        internalLogger.Write(logmessage.Message, logmessage.Severity);
                         break;
                 }
             }

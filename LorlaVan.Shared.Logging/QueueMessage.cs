@@ -31,7 +31,7 @@ namespace LorlaVan.Shared.Logging
         private String message;
         private Exception messageexception;
 
-        public String ExceptionMessage
+        public String Message
         {
             get
             {
@@ -53,7 +53,7 @@ namespace LorlaVan.Shared.Logging
                 messageexception = value;
             }
         }
-        public MessageSeverity MessageType
+        public MessageSeverity Severity
         {
             get
             {
@@ -70,31 +70,31 @@ namespace LorlaVan.Shared.Logging
         /// </summary>
         public QueueMessage(String message, MessageSeverity MessageLogLevel)
         {
-            this.ExceptionMessage = message;
-            this.MessageType = MessageLogLevel;
+            this.Message = message;
+            this.Severity = MessageLogLevel;
             this.Type = QueueType.MessageOnly;
         }
 
         /// <summary>
-        /// This sets only the exception. ExceptionMessage stays null, which the default branch of
+        /// This sets only the exception. Message stays null, which the default branch of
         /// ProcessMessage would pass on.
         /// </summary>
         public QueueMessage(Exception MessageException, MessageSeverity MessageLogLevel)
         {
             this.ExceptionObject = MessageException;
-            this.MessageType = MessageLogLevel;
+            this.Severity = MessageLogLevel;
             this.Type = QueueType.ExceptionOnly;
         }
 
         /// <summary>
         /// This writes the message field directly, which has the same effect as setting
-        /// ExceptionMessage.
+        /// Message.
         /// </summary>
         public QueueMessage(string message, Exception MessageException, MessageSeverity MessageLogLevel)
         {
             this.message = message;
             this.ExceptionObject = MessageException;
-            this.MessageType = MessageLogLevel;
+            this.Severity = MessageLogLevel;
             this.Type = QueueType.MessageAndException;
         }
     }
