@@ -1,10 +1,7 @@
 using System;
 using System.Text;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.ComponentModel;
-using LorlaVan.Shared.Logging;
-using System.Runtime.ExceptionServices;
 
 namespace LorlaVan.Shared.Logging
 {

@@ -32,11 +32,11 @@ namespace LorlaVan.Shared.Logging
             {
                 // This only queues the entry. It reaches the event log only if the timer or a
                 // flush drains the queue before the process ends.
-                Logger.Instance.Log("Unhandled Exception\n", unhandledException , LorlaVan.Shared.Logging.MessageSeverity.Error);
+                Logger.Instance.Log("Unhandled Exception\n", unhandledException , MessageSeverity.Error);
             }
             else
             {
-                Logger.Instance.Log("Unhandled Exception:\n" + e.ExceptionObject.ToString(), LorlaVan.Shared.Logging.MessageSeverity.Error);
+                Logger.Instance.Log("Unhandled Exception:\n" + e.ExceptionObject.ToString(), MessageSeverity.Error);
             }   
         }
     }
