@@ -47,8 +47,7 @@ namespace Smart.ConnectorForLync.Shared.Model
                 StringReader reader = new StringReader(xml);
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
                 // The "as" cast yields null if the XML holds a type other than T.
-                T instance = serializer.Deserialize(reader) as T;
-                return instance;
+                return serializer.Deserialize(reader) as T;
             }
             catch (Exception ex)
             {
