@@ -10,21 +10,21 @@ namespace LorlaVan.Client.RemoteInkClientApp
 {
     internal partial class App : Application
     {
-        private LyncRemoteInkProvider LRIP;
+        private LyncRemoteInkProvider lyncRemoteInkProvider;
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
             Logger.Instance.Init(MessageSeverity.Debug, new EventLogSystem(Config.LogSource));
             Logger.Instance.SetThreshold(Config.LogLevel);
             Logger.Instance.Log("Client Started");
-            // ProcessExit also calls Application_Exit, so disposal may run twice; DisposeLCM nulls
-            // the provider so the second call only logs.
+            // ProcessExit also calls Application_Exit, so disposal may run twice;
+            // DisposeLyncRemoteInkProvider nulls the provider so the second call only logs.
             AppDomain.CurrentDomain.ProcessExit += new System.EventHandler(Application_Exit);
 
             try
             {
                 // Only a missing entry point is caught here; any other exception ends startup
-                // before the proxy restart and InitLRIP.
+                // before the proxy restart and InitLyncRemoteInkProvider.
                 RestartManagerInterop.RegisterApplicationRestart(null, RestartManagerInterop.RestartFlags.None);
             }
             catch (System.EntryPointNotFoundException ex)
@@ -43,27 +43,27 @@ namespace LorlaVan.Client.RemoteInkClientApp
                 Logger.Instance.Log("Exception while starting proxy service", ex, MessageSeverity.Error);
             }
 
-            InitLRIP();
+            InitLyncRemoteInkProvider();
         }
 
         private void Application_Exit(object sender, System.EventArgs e)
         {
             Logger.Instance.Log("Exiting");
-            DisposeLCM();
+            DisposeLyncRemoteInkProvider();
         }
 
-        private void InitLRIP()
+        private void InitLyncRemoteInkProvider()
         {
-            if (LRIP == null)
+            if (lyncRemoteInkProvider == null)
             {
                 Logger.Instance.Log("Initializing LyncRemoteInkProvider for Lync 2013");
-                LRIP = new LyncRemoteInkProvider();
+                lyncRemoteInkProvider = new LyncRemoteInkProvider();
                 // If initialization fails, the half-built provider is disposed before shutdown so
                 // nothing is left holding it.
-                if (!LRIP.TryInitialize())
+                if (!lyncRemoteInkProvider.TryInitialize())
                 {
                     Logger.Instance.Log("Can't initialize LyncRemoteInkProvider!", MessageSeverity.Error);
-                    DisposeLCM();
+                    DisposeLyncRemoteInkProvider();
                     this.Shutdown();
                     return;
                 }
@@ -75,15 +75,15 @@ namespace LorlaVan.Client.RemoteInkClientApp
 
         }
 
-        private void DisposeLCM()
+        private void DisposeLyncRemoteInkProvider()
         {
-            if (LRIP != null)
+            if (lyncRemoteInkProvider != null)
             {
                 Logger.Instance.Log("Disposing LyncRemoteInkProvider.");
-                LRIP.Dispose();
-                // Clearing the field makes later calls no-ops and lets InitLRIP build a fresh
-                // provider.
-                LRIP = null;
+                lyncRemoteInkProvider.Dispose();
+                // Clearing the field makes later calls no-ops and lets InitLyncRemoteInkProvider
+                // build a fresh provider.
+                lyncRemoteInkProvider = null;
             }
             else
             {
