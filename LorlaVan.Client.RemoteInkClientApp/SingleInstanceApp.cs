@@ -75,17 +75,17 @@ namespace LorlaVan.Client.RemoteInkClientApp
                 StopServiceHost.Endpoint);
         public void Stop()
         {
-            // Send the "Stop" message in a different thread so our 
-                    // message has a chance to finish before shutting down.
-                    new Thread(() =>
-                    {
-                        // The delay lets the reply to the Stop call go back over the pipe before
-                        // the app shuts down.
-                        Thread.Sleep(500);
-        
-        // BeginInvoke used to avoid possible deadlock
-                        App.Current.Dispatcher.BeginInvoke((Action)(App.Current.Shutdown));
-                    }).Start();
+            // Send the "Stop" message in a different thread so our
+            // message has a chance to finish before shutting down.
+            new Thread(() =>
+            {
+                // The delay lets the reply to the Stop call go back over the pipe before
+                // the app shuts down.
+                Thread.Sleep(500);
+
+                // BeginInvoke used to avoid possible deadlock
+                App.Current.Dispatcher.BeginInvoke((Action)(App.Current.Shutdown));
+            }).Start();
         }
 
         public static IStopService Connect()
