@@ -1,3 +1,0 @@
-namespace LorlaVan.Client.RemoteInkProxy
-{
-}
