@@ -338,10 +338,10 @@ namespace LorlaVan.Client.RemoteInkProxy
             // conference URI.
             switch (subscribeResponse.ResponseCode)
             {
-                case 7000:
-                case 7001:
-                case 7002:
-                case 7003:
+                case (int)InkbotResponseCode.UnknownError:
+                case (int)InkbotResponseCode.InvalidClientType:
+                case (int)InkbotResponseCode.RequestXMLFailedValidation:
+                case (int)InkbotResponseCode.ResponseXMLFailedValidation:
                     if (requesterType == RequesterType.Host || requesterType == RequesterType.Viewer)
                     {
                         // Requests of any known type with codes 7000 to 7003 are rejected with the
@@ -353,9 +353,9 @@ namespace LorlaVan.Client.RemoteInkProxy
                         throw ProxyFaultException<SubscribeFault>(String.Format("Error while subscribing: unhandled requester type: {0}", requesterType.ToString()), null);
                     }
 
-                case 5001:
-                case 5003:
-                case 5004:
+                case (int)InkbotResponseCode.InkConferenceCreatedSuccessfully:
+                case (int)InkbotResponseCode.InkConferenceFoundForHost:
+                case (int)InkbotResponseCode.HostURIUpdatedForNewHost:
                     if (requesterType != RequesterType.Host)
                     {
                         throw UnexpectedSubscribeResponseFaultException(requesterType, subscribeResponse.ResponseCode);
@@ -376,7 +376,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                         throw UnexpectedSubscribeResponseFaultException(requesterType, subscribeResponse.ResponseCode);
                     }
 
-                case 6001:
+                case (int)InkbotResponseCode.InkConferenceFound:
                     if (requesterType != RequesterType.Viewer)
                     {
                         throw UnexpectedSubscribeResponseFaultException(requesterType, subscribeResponse.ResponseCode);
@@ -387,7 +387,7 @@ namespace LorlaVan.Client.RemoteInkProxy
                     }
                     return subscribeResponse;
 
-                case 6002:
+                case (int)InkbotResponseCode.RequestedInkConferenceNotFound:
                     if (requesterType == RequesterType.Viewer)
                     {
                         throw ProxyFaultException<InkConferenceNotFoundFault>(String.Format("There is no ink conference associated with that conferenceUri"), null);
