@@ -97,9 +97,9 @@ namespace LorlaVan.Client.RemoteInkProxy
             // case, so the join below yields a fresh conversation.
             foreach (Conversation conversation in _lyncClient.ConversationManager.Conversations)
             {
-                object entryTellUriProp;
-                if (conversation.Properties != null && conversation.Properties.TryGetValue(ConversationProperty.ConferencingUri, out entryTellUriProp) && entryTellUriProp != null &&
-                    String.Compare(entryTellUriProp.ToString(), conferenceUri, true) == 0)
+                object existingConferenceUri;
+                if (conversation.Properties != null && conversation.Properties.TryGetValue(ConversationProperty.ConferencingUri, out existingConferenceUri) && existingConferenceUri != null &&
+                    String.Compare(existingConferenceUri.ToString(), conferenceUri, true) == 0)
                 {
                     Logger.Instance.Log(string.Format("Conference with uri: {0} already exists; ending existing conference", conferenceUri));
                     conversation.End();
