@@ -651,18 +651,18 @@ namespace LorlaVan.Client.RemoteInkProxy
                 return;
             }
 
-            InstantMessageModality modailty = (InstantMessageModality)conversation.Modalities[ModalityTypes.InstantMessage];
+            InstantMessageModality imModality = (InstantMessageModality)conversation.Modalities[ModalityTypes.InstantMessage];
 
-            if (modailty.CanInvoke(ModalityAction.SendInstantMessage))
+            if (imModality.CanInvoke(ModalityAction.SendInstantMessage))
             {
-                AsyncAction sendMessageAction = (callback, state) => modailty.BeginSendMessage(textMessage, callback, state);
+                AsyncAction sendMessageAction = (callback, state) => imModality.BeginSendMessage(textMessage, callback, state);
                 Action<IAsyncResult> sendMessageCallback = (ar) =>
                 {
                     // EndSendMessage is called only for a completed result, and any exception it
                     // throws reaches the caller of SendMessage through SyncAsyncRequest.
                     if (ar.IsCompleted)
                     {
-                        modailty.EndSendMessage(ar);
+                        imModality.EndSendMessage(ar);
                     }
                 };
 
