@@ -97,10 +97,10 @@ namespace LorlaVan.Client.RemoteInkProxy
         private ManualResetEvent _disposalEvent;
         private object _lock;
 
-        public ShutdownService(ManualResetEvent disposalEvent, [Named("oplock")] object l)
+        public ShutdownService(ManualResetEvent disposalEvent, [Named("oplock")] object oplock)
         {
             _disposalEvent = disposalEvent;
-            _lock = l;
+            _lock = oplock;
         }
 
         public void Shutdown()
