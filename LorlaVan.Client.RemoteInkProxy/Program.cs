@@ -23,9 +23,9 @@ namespace LorlaVan.Client.RemoteInkProxy
                 // other failures end startup.
                 RestartManagerInterop.RegisterApplicationRestart();
             }
-            catch (EntryPointNotFoundException e1)
+            catch (EntryPointNotFoundException e)
             {
-                Logger.Instance.Log("Unable to register for application restart", e1, MessageSeverity.Warning);
+                Logger.Instance.Log("Unable to register for application restart", e, MessageSeverity.Warning);
             }
 
             // Signalling the disposal event on exit lets StartService leave its wait and release
