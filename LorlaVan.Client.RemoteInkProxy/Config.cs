@@ -159,7 +159,7 @@ namespace LorlaVan.Client.RemoteInkProxy
             {
                 Assembly currentAssembly = Assembly.GetCallingAssembly();
 
-                AssemblyCompanyAttribute assemblyCompanyAttribute = Attribute.GetCustomAttribute(currentAssembly, typeof(AssemblyCompanyAttribute)) as AssemblyCompanyAttribute; ;
+                AssemblyCompanyAttribute assemblyCompanyAttribute = Attribute.GetCustomAttribute(currentAssembly, typeof(AssemblyCompanyAttribute)) as AssemblyCompanyAttribute;
 
                 string configFilePath = Path.Combine(ConfigFilePathBase, assemblyCompanyAttribute.Company, "RemoteInk");
 
