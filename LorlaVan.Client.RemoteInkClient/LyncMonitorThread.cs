@@ -49,7 +49,7 @@ namespace LorlaVan.Client.RemoteInkClient
             if (result)
             {
                 periodicCheckTimer = new Timer(PERIODIC_CHECK_INTERVAL_MS);
-                periodicCheckTimer.Elapsed += kludgeTimer_Elapsed;
+                periodicCheckTimer.Elapsed += periodicCheckTimer_Elapsed;
                 periodicCheckTimer.AutoReset = true;
             }
             return result;
@@ -74,7 +74,7 @@ namespace LorlaVan.Client.RemoteInkClient
         /// <summary>
         /// A periodic wake-up runs a single update pass rather than a full burst.
         /// </summary>
-        private void kludgeTimer_Elapsed(Object sender, ElapsedEventArgs args)
+        private void periodicCheckTimer_Elapsed(Object sender, ElapsedEventArgs args)
         {
             countDown = 1;
 
