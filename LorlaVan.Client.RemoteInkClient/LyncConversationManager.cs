@@ -37,8 +37,8 @@ namespace LorlaVan.Client.RemoteInkClient
                 var capabilities = LyncClient.GetClient(false).Capabilities;
                 // The same invalid-capabilities check as the monitor thread, made before any Lync
                 // object is touched.
-                if ((int)capabilities == -1 ||
-                    capabilities == 0)
+                if (capabilities == LyncClientCapabilityTypes.Invalid ||
+                    capabilities == LyncClientCapabilityTypes.None)
                 {
                     Logger.Instance.Log("Lync invalid state, cannot initialize the conversation manager", MessageSeverity.Debug);                    
                     return false;

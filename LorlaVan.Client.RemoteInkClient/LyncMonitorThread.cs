@@ -111,8 +111,8 @@ namespace LorlaVan.Client.RemoteInkClient
                         var cap = LyncClient.GetClient(false).Capabilities;
                         // A capabilities value of -1 or 0 marks an unusable client; setting
                         // shuttingDown ends the outer loop for good.
-                        if ((int)cap == -1 ||
-                            cap == 0)
+                        if (cap == LyncClientCapabilityTypes.Invalid ||
+                            cap == LyncClientCapabilityTypes.None)
                         {
                             Logger.Instance.Log("Invalid Lync state in LyncMonitorThread.  Exiting thread.", MessageSeverity.Error);
                             shuttingDown = true;
