@@ -508,10 +508,10 @@ namespace LorlaVan.Client.RemoteInkClient
         private Rectangle SharedBounds()
         {
             Rectangle bounds = Rectangle.Empty;
-            IntPtr hwnd = (IntPtr)0;
+            IntPtr hwnd = IntPtr.Zero;
             // Walks every top-level sharing frame window. For example, frames at (0,0,1920,1080)
             // and (1920,0,1280,1024) union to (0,0,3200,1080), which covers both monitors.
-            while ((hwnd = WinInterop.FindWindowEx((IntPtr)0 /* parent desktop */, hwnd, "AppSharing_TransparentFrame", null /*windowName*/)) != (IntPtr)0)
+            while ((hwnd = WinInterop.FindWindowEx(IntPtr.Zero /* parent desktop */, hwnd, "AppSharing_TransparentFrame", null /*windowName*/)) != IntPtr.Zero)
             {
                 if (WinInterop.IsWindowVisible(hwnd))
                 {
@@ -560,7 +560,7 @@ namespace LorlaVan.Client.RemoteInkClient
 
         protected override IntPtr LyncSharingBarWindowHandle()
         {
-            return WinInterop.FindWindowEx((IntPtr)0, (IntPtr)0, "LyncAppSharingToolbar", null);
+            return WinInterop.FindWindowEx(IntPtr.Zero, IntPtr.Zero, "LyncAppSharingToolbar", null);
         }
 
         protected override SharingState CalculateSharingState()
