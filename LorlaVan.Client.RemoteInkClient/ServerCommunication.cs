@@ -394,9 +394,9 @@ namespace LorlaVan.Client.RemoteInkClient
                 {
                     Logger.Instance.Log(string.Format("Subscribe as host.  Conference '{0}' User '{1}'", conference, userid), MessageSeverity.Debug);
 
-                    string tmpPing;
+                    string serializedHostProperties;
 
-                    if (!MessageSerializer.SerializeToXmlString(hostProperties, out tmpPing))
+                    if (!MessageSerializer.SerializeToXmlString(hostProperties, out serializedHostProperties))
                     {
                         Logger.Instance.Log("Unable to serialize host properties!", MessageSeverity.Error);
                         return false;
@@ -407,7 +407,7 @@ namespace LorlaVan.Client.RemoteInkClient
 						return false;
 					}
 
-                    clientProxy.SubscribeHost( conference, userid, inkEnabled, tmpPing);
+                    clientProxy.SubscribeHost( conference, userid, inkEnabled, serializedHostProperties);
 
                     success = true;
                     result = SubscriptionResult.Success;
@@ -685,14 +685,14 @@ namespace LorlaVan.Client.RemoteInkClient
 			get
 			{
 				var milliseconds = new TimeSpan(0, 5, 0).TotalMilliseconds;
-				var b = Binding;
+				var binding = Binding;
 
-				if (b != null)
+				if (binding != null)
 				{
 					// Half the binding's receive timeout gives the server a keep-alive well before
 					// it drops an idle session; 10 minutes gives 5 minutes. Without a binding the
 					// 5-minute default stays.
-					milliseconds = (b.ReceiveTimeout.TotalMilliseconds) / 2;
+					milliseconds = (binding.ReceiveTimeout.TotalMilliseconds) / 2;
 				}
 				else
 				{
@@ -764,14 +764,14 @@ namespace LorlaVan.Client.RemoteInkClient
 
 		protected virtual bool TryStartKeepAliveTimer()
 		{
-			var b = false;
+			var started = false;
 
 			try
 			{
 				if (keepAliveTimer != null)
 				{
 					keepAliveTimer.Start();
-					b = true;
+					started = true;
 				}
 			}
 			catch (ArgumentOutOfRangeException aore)
@@ -779,7 +779,7 @@ namespace LorlaVan.Client.RemoteInkClient
 				Logger.Instance.Log(string.Format("KeepAlive timer created with invalid interval '{0}'. No keep-alives will be sent.", KeepAliveInterval), aore, MessageSeverity.Error);
 			}
 
-			return b;
+			return started;
 		}
 
 		#endregion
