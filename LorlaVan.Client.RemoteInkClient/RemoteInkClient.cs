@@ -289,7 +289,7 @@ namespace LorlaVan.Client.RemoteInkClient
 				if (value)
 				{
 					visibility = Visibility.Visible;
-					opacity = 0.9;
+					opacity = OPACITY_WHEN_MOVEABLE;
 				}
 				gripperImage.Visibility = visibility;
 				Opacity = opacity;
@@ -390,7 +390,7 @@ namespace LorlaVan.Client.RemoteInkClient
 			HideToolFlyout();
 			if (this.OnEraserTool != null)
 			{
-				this.OnEraserTool(50);
+				this.OnEraserTool(ERASER_THICKNESS);
 			}
 		}
 
@@ -509,7 +509,7 @@ namespace LorlaVan.Client.RemoteInkClient
 			}
 			HideToolFlyout();
 			toolFlyoutWindow = wnd;
-			toolFlyoutWindow.Show(8000.0);
+			toolFlyoutWindow.Show(TOOL_FLYOUT_TIMEOUT);
 			Point startPoint = bttn.PointToScreen(new Point(bttn.Width - 7.0, bttn.Height - 5.0));
 			Point offset = bttn.PointToScreen(new Point(bttn.Width - 7.0, 5.0));
 			toolFlyoutWindow.PositionBelowOrAbove(startPoint, offset);

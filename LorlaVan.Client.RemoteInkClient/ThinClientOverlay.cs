@@ -279,7 +279,7 @@ namespace LorlaVan.Client.RemoteInkClient
 
                 // This value is a top coordinate: it places the toolbar 2 units below the top of
                 // the area under the target.
-                double height = underTargetTop + 2;
+                double height = underTargetTop + TOOLBAR_VERTICAL_BUFFER;
 
                 //ensure that the toolbar stays positioned tightly in the user's view, instead of allowing it to go wherever it wants
                 if (this.toolBar.IsMoveable)
