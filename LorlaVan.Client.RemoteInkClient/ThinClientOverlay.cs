@@ -275,11 +275,11 @@ namespace LorlaVan.Client.RemoteInkClient
                 this.toolBar.HideToolFlyout();
 
                 //the free location looks weird in full screen mode.
-                double width = this.Left + (this.Width / 2) - (this.toolBar.Width / 2);
+                double toolBarLeft = this.Left + (this.Width / 2) - (this.toolBar.Width / 2);
 
                 // This value is a top coordinate: it places the toolbar 2 units below the top of
                 // the area under the target.
-                double height = underTargetTop + TOOLBAR_VERTICAL_BUFFER;
+                double toolBarTop = underTargetTop + TOOLBAR_VERTICAL_BUFFER;
 
                 //ensure that the toolbar stays positioned tightly in the user's view, instead of allowing it to go wherever it wants
                 if (this.toolBar.IsMoveable)
@@ -288,8 +288,8 @@ namespace LorlaVan.Client.RemoteInkClient
                     if (!wasMoveable)
                     {
                         //otherwise move it to its defaul position under the center of the capture window
-                        this.toolBar.Left = width;
-                        this.toolBar.Top = height;
+                        this.toolBar.Left = toolBarLeft;
+                        this.toolBar.Top = toolBarTop;
                     }
                     //if the toolbar can be moved, calculate the boundaries of the overlay, and then
                     //constrain the draggable area to the screen containing the overlay, or the overlay's bounds
@@ -319,8 +319,8 @@ namespace LorlaVan.Client.RemoteInkClient
 
                 //otherwise force the toolbar back where it should be
                 this.toolBar.DraggableArea = null;
-                this.toolBar.Left = width;
-                this.toolBar.Top = height;
+                this.toolBar.Left = toolBarLeft;
+                this.toolBar.Top = toolBarTop;
             }
         }        
 
