@@ -43,7 +43,7 @@ namespace LorlaVan.Client.RemoteInkClient
         {
             // Each byte channel is widened to int, as the System.Drawing API takes ints from 0 to
             // 255.
-            return System.Drawing.Color.FromArgb((int)mc.A, (int)mc.R, (int)mc.G, (int)mc.B);
+            return System.Drawing.Color.FromArgb(mc.A, mc.R, mc.G, mc.B);
         }
 
         /// <summary>

@@ -314,8 +314,8 @@ namespace LorlaVan.Client.RemoteInkClient
         /// </summary>
         private void GetScrollbarVisibility(IntPtr window, out bool hsVisible, out bool vsVisible)
         {
-            const long WS_HSCROLL = (long)0x00100000L;
-            const long WS_VSCROLL = (long)0x00200000L;
+            const long WS_HSCROLL = 0x00100000L;
+            const long WS_VSCROLL = 0x00200000L;
 
             IntPtr windowStyle = WinInterop.GetWindowLong(window, WindowUtils.GWL_STYLE);
             Int32 style = windowStyle.ToInt32();

@@ -87,7 +87,7 @@ namespace LorlaVan.Client.RemoteInkClient
                 fadeOutAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(1000.0));
                 // The fade waits Config.LocalInkRemovalDelay milliseconds and then runs for one
                 // second, so local ink stays visible for that delay plus 1 s.
-                fadeOutAnimation.BeginTime = TimeSpan.FromMilliseconds((double)Config.LocalInkRemovalDelay);
+                fadeOutAnimation.BeginTime = TimeSpan.FromMilliseconds(Config.LocalInkRemovalDelay);
 
                 // The animation targets the canvas by name. This relies on AddCanvas having
                 // registered that name in this window's NameScope, and on Begin(this) resolving it

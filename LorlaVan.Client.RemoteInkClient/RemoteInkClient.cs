@@ -316,21 +316,21 @@ namespace LorlaVan.Client.RemoteInkClient
 				return;
 			}
 			Rectangle value = DraggableArea.Value;
-			if (base.Left < (double)value.Left)
+			if (base.Left < value.Left)
 			{
 				base.Left = value.Left;
 			}
-			else if (base.Left + base.Width > (double)value.Right)
+			else if (base.Left + base.Width > value.Right)
 			{
-				base.Left -= base.Left + base.Width - (double)value.Right;
+				base.Left -= base.Left + base.Width - value.Right;
 			}
-			if (base.Top < (double)value.Top)
+			if (base.Top < value.Top)
 			{
 				base.Top = value.Top;
 			}
-			else if (base.Top + base.Height > (double)value.Bottom)
+			else if (base.Top + base.Height > value.Bottom)
 			{
-				base.Top -= base.Top + base.Height - (double)value.Bottom;
+				base.Top -= base.Top + base.Height - value.Bottom;
 			}
 		}
 
@@ -448,21 +448,21 @@ namespace LorlaVan.Client.RemoteInkClient
 				double deltaY = point.Y - dragStartPoint.Value.Y;
 				double newLeft = base.Left + deltaX;
 				double newTop = base.Top + deltaY;
-				if (newLeft < (double)value.Left)
+				if (newLeft < value.Left)
 				{
 					newLeft = value.Left;
 				}
-				else if (newLeft + base.Width > (double)value.Right)
+				else if (newLeft + base.Width > value.Right)
 				{
-					newLeft -= newLeft + base.Width - (double)value.Right;
+					newLeft -= newLeft + base.Width - value.Right;
 				}
-				if (newTop < (double)value.Top)
+				if (newTop < value.Top)
 				{
 					newTop = value.Top;
 				}
-				else if (newTop + base.Height > (double)value.Bottom)
+				else if (newTop + base.Height > value.Bottom)
 				{
-					newTop -= newTop + base.Height - (double)value.Bottom;
+					newTop -= newTop + base.Height - value.Bottom;
 				}
 				base.Left = newLeft;
 				base.Top = newTop;
@@ -544,10 +544,9 @@ namespace LorlaVan.Client.RemoteInkClient
 		{
 			get
 			{
-				if (object.ReferenceEquals((object)resourceMan, (object)null))
+				if (object.ReferenceEquals(resourceMan, null))
 				{
-					ResourceManager val = new ResourceManager("RemoteInkClient.Properties.Resources", typeof(Resources).Assembly);
-					resourceMan = val;
+					resourceMan = new ResourceManager("RemoteInkClient.Properties.Resources", typeof(Resources).Assembly);
 				}
 				return resourceMan;
 			}
