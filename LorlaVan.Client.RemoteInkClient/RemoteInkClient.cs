@@ -315,22 +315,22 @@ namespace LorlaVan.Client.RemoteInkClient
 			{
 				return;
 			}
-			Rectangle value = DraggableArea.Value;
-			if (base.Left < value.Left)
+			Rectangle area = DraggableArea.Value;
+			if (base.Left < area.Left)
 			{
-				base.Left = value.Left;
+				base.Left = area.Left;
 			}
-			else if (base.Left + base.Width > value.Right)
+			else if (base.Left + base.Width > area.Right)
 			{
-				base.Left -= base.Left + base.Width - value.Right;
+				base.Left -= base.Left + base.Width - area.Right;
 			}
-			if (base.Top < value.Top)
+			if (base.Top < area.Top)
 			{
-				base.Top = value.Top;
+				base.Top = area.Top;
 			}
-			else if (base.Top + base.Height > value.Bottom)
+			else if (base.Top + base.Height > area.Bottom)
 			{
-				base.Top -= base.Top + base.Height - value.Bottom;
+				base.Top -= base.Top + base.Height - area.Bottom;
 			}
 		}
 
@@ -443,26 +443,26 @@ namespace LorlaVan.Client.RemoteInkClient
 			Point point = PointToScreen(e.GetPosition(this));
 			if (DraggableArea.HasValue)
 			{
-				Rectangle value = DraggableArea.Value;
+				Rectangle area = DraggableArea.Value;
 				double deltaX = point.X - dragStartPoint.Value.X;
 				double deltaY = point.Y - dragStartPoint.Value.Y;
 				double newLeft = base.Left + deltaX;
 				double newTop = base.Top + deltaY;
-				if (newLeft < value.Left)
+				if (newLeft < area.Left)
 				{
-					newLeft = value.Left;
+					newLeft = area.Left;
 				}
-				else if (newLeft + base.Width > value.Right)
+				else if (newLeft + base.Width > area.Right)
 				{
-					newLeft -= newLeft + base.Width - value.Right;
+					newLeft -= newLeft + base.Width - area.Right;
 				}
-				if (newTop < value.Top)
+				if (newTop < area.Top)
 				{
-					newTop = value.Top;
+					newTop = area.Top;
 				}
-				else if (newTop + base.Height > value.Bottom)
+				else if (newTop + base.Height > area.Bottom)
 				{
-					newTop -= newTop + base.Height - value.Bottom;
+					newTop -= newTop + base.Height - area.Bottom;
 				}
 				base.Left = newLeft;
 				base.Top = newTop;
@@ -510,9 +510,9 @@ namespace LorlaVan.Client.RemoteInkClient
 			HideToolFlyout();
 			toolFlyoutWindow = wnd;
 			toolFlyoutWindow.Show(TOOL_FLYOUT_TIMEOUT);
-			Point startPoint = bttn.PointToScreen(new Point(bttn.Width - 7.0, bttn.Height - 5.0));
-			Point offset = bttn.PointToScreen(new Point(bttn.Width - 7.0, 5.0));
-			toolFlyoutWindow.PositionBelowOrAbove(startPoint, offset);
+			Point bottomPoint = bttn.PointToScreen(new Point(bttn.Width - 7.0, bttn.Height - 5.0));
+			Point topPoint = bttn.PointToScreen(new Point(bttn.Width - 7.0, 5.0));
+			toolFlyoutWindow.PositionBelowOrAbove(bottomPoint, topPoint);
 		}
 
 		public void ChangeTool(DrawingTool newTool)
@@ -652,10 +652,10 @@ namespace LorlaVan.Client.RemoteInkClient
             EndpointAddress result = null;
             if (Config.CacheServiceInfo)
             {
-                string text = Config.ServiceInfo;
-                if (text != null && text.Length > 0)
+                string serviceInfo = Config.ServiceInfo;
+                if (serviceInfo != null && serviceInfo.Length > 0)
                 {
-                    result = new EndpointAddress(text);
+                    result = new EndpointAddress(serviceInfo);
                 }
                 if (result != null)
                 {
