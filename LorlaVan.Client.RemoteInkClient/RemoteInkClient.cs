@@ -235,10 +235,10 @@ namespace LorlaVan.Client.RemoteInkClient
 		public ThinClientToolbar()
 		{
 			InitializeComponent();
-			base.Closing += ThinClientToolbar_Closing;
-			base.Loaded += ThinClientToolbar_Loaded;
-			base.MouseLeftButtonUp += ThinClientToolbar_MouseLeftButtonUp;
-			base.MouseMove += ThinClientToolbar_MouseMove;
+			Closing += ThinClientToolbar_Closing;
+			Loaded += ThinClientToolbar_Loaded;
+			MouseLeftButtonUp += ThinClientToolbar_MouseLeftButtonUp;
+			MouseMove += ThinClientToolbar_MouseMove;
 		}
 
 		private void ThinClientToolbar_Loaded(object sender, RoutedEventArgs e)
@@ -316,21 +316,21 @@ namespace LorlaVan.Client.RemoteInkClient
 				return;
 			}
 			Rectangle area = DraggableArea.Value;
-			if (base.Left < area.Left)
+			if (Left < area.Left)
 			{
-				base.Left = area.Left;
+				Left = area.Left;
 			}
-			else if (base.Left + base.Width > area.Right)
+			else if (Left + Width > area.Right)
 			{
-				base.Left -= base.Left + base.Width - area.Right;
+				Left -= Left + Width - area.Right;
 			}
-			if (base.Top < area.Top)
+			if (Top < area.Top)
 			{
-				base.Top = area.Top;
+				Top = area.Top;
 			}
-			else if (base.Top + base.Height > area.Bottom)
+			else if (Top + Height > area.Bottom)
 			{
-				base.Top -= base.Top + base.Height - area.Bottom;
+				Top -= Top + Height - area.Bottom;
 			}
 		}
 
@@ -446,26 +446,26 @@ namespace LorlaVan.Client.RemoteInkClient
 				Rectangle area = DraggableArea.Value;
 				double deltaX = point.X - dragStartPoint.Value.X;
 				double deltaY = point.Y - dragStartPoint.Value.Y;
-				double newLeft = base.Left + deltaX;
-				double newTop = base.Top + deltaY;
+				double newLeft = Left + deltaX;
+				double newTop = Top + deltaY;
 				if (newLeft < area.Left)
 				{
 					newLeft = area.Left;
 				}
-				else if (newLeft + base.Width > area.Right)
+				else if (newLeft + Width > area.Right)
 				{
-					newLeft -= newLeft + base.Width - area.Right;
+					newLeft -= newLeft + Width - area.Right;
 				}
 				if (newTop < area.Top)
 				{
 					newTop = area.Top;
 				}
-				else if (newTop + base.Height > area.Bottom)
+				else if (newTop + Height > area.Bottom)
 				{
-					newTop -= newTop + base.Height - area.Bottom;
+					newTop -= newTop + Height - area.Bottom;
 				}
-				base.Left = newLeft;
-				base.Top = newTop;
+				Left = newLeft;
+				Top = newTop;
 				dragStartPoint = point;
 			}
 		}
