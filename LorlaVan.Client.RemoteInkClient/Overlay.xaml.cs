@@ -468,7 +468,7 @@ namespace LorlaVan.Client.RemoteInkClient
             }
             else
             {
-                this.Dispatcher.BeginInvoke(action, new object[] { });
+                this.Dispatcher.BeginInvoke(action);
             }
         }
 
@@ -1078,7 +1078,7 @@ namespace LorlaVan.Client.RemoteInkClient
             }
             else
             {
-                this.OverlayFrame.Dispatcher.BeginInvoke(action, new object[] { });
+                this.OverlayFrame.Dispatcher.BeginInvoke(action);
             }
         }
     }
