@@ -23,10 +23,10 @@ namespace LorlaVan.Client.RemoteInkClient
         /// held at x=3 gives x1=x2=x3=27. Then filtX[0]=(54+27)/27=3, filtX[1]=(216+27)/81=3 and
         /// x1=(432+297)/27=27, so filtX[2]=3 and a constant input stays constant.
         /// </summary>
-        private void MoveFilter(double i, double j)
+        private void MoveFilter(double x, double y)
         {
-            this.x3 = 9 * i;
-            this.y3 = 9 * j;
+            this.x3 = 9 * x;
+            this.y3 = 9 * y;
             this.filtX[0] = ((2 * this.x1) + this.x2) / 27;
             this.filtY[0] = ((2 * this.y1) + this.y2) / 27;
             this.filtX[1] = (((4 * (this.x1 + this.x2)) + this.x3)) / 81;
@@ -50,17 +50,17 @@ namespace LorlaVan.Client.RemoteInkClient
         /// Seeds all state with the first point, so the first interior step starts from it rather
         /// than from zero.
         /// </summary>
-        private void StartFilter(double i, double j)
+        private void StartFilter(double x, double y)
         {
             for (int n = 0; n < 3; n++)
             {
                 this.filtX[n] = 0;
                 this.filtY[n] = 0;
             }
-            this.x1 = this.x2 = this.x3 =  i * 9;
-            this.y1 = this.y2 = this.y3 =  j * 9;
-            this.filtX[0] = i;
-            this.filtY[0] = j;
+            this.x1 = this.x2 = this.x3 =  x * 9;
+            this.y1 = this.y2 = this.y3 =  y * 9;
+            this.filtX[0] = x;
+            this.filtY[0] = y;
         }
 
         /// <summary>
