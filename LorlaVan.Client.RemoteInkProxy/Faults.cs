@@ -45,7 +45,7 @@ namespace LorlaVan.Client.RemoteInkProxy
     { }
 
     /// <summary>
-    /// Fault Contract for sending back an error related to subscribing to presence.
+    /// Fault Contract for sending back an error related to subscribing to or unsubscribing from an ink conference.
     /// </summary>
     [DataContract]
     public class SubscribeFault
